@@ -1,0 +1,11 @@
+using CytaNo;
+
+namespace AutoUpdateInstaller
+{
+    internal class AppStyle : AppStyleBase
+    {
+        public AppStyle()
+        {
+        }
+    }
+}

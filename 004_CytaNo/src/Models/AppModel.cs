@@ -1,0 +1,9 @@
+namespace CytaNo.Models
+{
+    public class AppModel
+    {
+        public AppModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace CytaNo.Models
+{
+	public enum ColumnType
+	{
+		CheckBox,
+		Text,
+		ComboBox
+	}
+}

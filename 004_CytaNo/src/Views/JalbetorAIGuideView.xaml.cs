@@ -1,0 +1,115 @@
+#region
+
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Data;
+using CytaNo.Function;
+using CytaNo.ViewModels;
+using static CytaNo.ViewModels.ActionBaseViewModel;
+
+#endregion
+
+namespace CytaNo.Views;
+
+/// <summary>
+///     JalbetorAIGuideView.xaml 的交互逻辑
+/// </summary>
+public partial class JalbetorAIGuideView : BaseView
+{
+    //配置
+    public JalbetorAIGuideViewModel DataContextViewModel;
+
+    public JalbetorAIGuideView(ObservableCollection<AIActionBase> actionList) : base(null)
+    {
+        InitializeComponent();
+
+        DataContextViewModel = new JalbetorAIGuideViewModel();
+        DataContext = DataContextViewModel;
+
+        Feature = "BtnJalbetorAIGuide";
+        ConfigControls = false;
+
+        CandoBody.SetBinding(VisibilityProperty, new Binding("CandoBodyVisibility"));
+        TermsOfUseBody.SetBinding(VisibilityProperty, new Binding("TermsOfUseBodyVisibility"));
+        ConfigurationBody.SetBinding(VisibilityProperty, new Binding("ConfigurationBodyVisibility"));
+
+        ShowWindow = true;
+
+        InitializeText(actionList);
+    }
+
+    private void BtnOK_Click(object sender, RoutedEventArgs e)
+    {
+        DialogResult = true;
+    }
+
+    public void InitializeText(ObservableCollection<AIActionBase> actionList)
+    {
+        try
+        {
+            DataContextViewModel.AIActionList = actionList;
+
+            var actionViews = new[] { action1, action2, action3, action4 };
+
+            for (var i = 0; i < actionViews.Length; i++)
+            {
+                var view = actionViews[i];
+
+                if (i >= actionList.Count)
+                {
+                    view.Visibility = Visibility.Collapsed;
+                }
+                else
+                {
+                    view.Visibility = Visibility.Visible;
+
+                    var actionModel = actionList[i];
+                    view.InitializeText(actionModel);
+                }
+            }
+
+            var actionViewList = new[] { OpenAI, GoogleAI, LocalAI, AzureAI, DashScopeAI, BaiduAI, ZhipuAI, SenseNovaAI };
+
+            var providerList = new[]
+            {
+                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.OpenAI.ToString(),
+                    GlobalHelperBase.CurrentAIConfiguration.LearnOpenAIAPIKeyUrl,
+                    GlobalHelperBase.CurrentAIConfiguration.CreateOpenAIAPIKeyUrl),
+                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.Google.ToString(),
+                    GlobalHelperBase.CurrentAIConfiguration.LearnGoogleAIAPIKeyUrl,
+                    GlobalHelperBase.CurrentAIConfiguration.CreateGoogleAIAPIKeyUrl),
+                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.LocalAI.ToString(),
+                    GlobalHelperBase.CurrentAIConfiguration.LearnLocalAIAPIKeyUrl, ""),
+                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.AzureOpenAI.ToString(),
+                    GlobalHelperBase.CurrentAIConfiguration.CreateAzureAPIKeyUrl, ""),
+                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.DashScope.ToString(),
+                    GlobalHelperBase.CurrentAIConfiguration.LearnDashScopeAIAPIKeyUrl,
+                    GlobalHelperBase.CurrentAIConfiguration.CreateDashScopeAIAPIKeyUrl),
+                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.Baidu.ToString(),
+                    GlobalHelperBase.CurrentAIConfiguration.LearnBaiduAIAPIKeyUrl,
+                    GlobalHelperBase.CurrentAIConfiguration.CreateBaiduAIAPIKeyUrl),
+                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.Zhipu.ToString(),
+                    GlobalHelperBase.CurrentAIConfiguration.LearnZhipuAIAPIKeyUrl,
+                    GlobalHelperBase.CurrentAIConfiguration.CreateZhipuAIAPIKeyUrl),
+                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.SenseNova.ToString(),
+                    GlobalHelperBase.CurrentAIConfiguration.LearnSenseNovaAIAPIKeyUrl,
+                    GlobalHelperBase.CurrentAIConfiguration.CreateSenseNovaAIAPIKeyUrl)
+            };
+
+            for (var i = 0; i < providerList.Length; i++)
+            {
+                var view = actionViewList[i];
+                var provider = providerList[i];
+
+                view.InitializeText(provider, false);
+                if (view == LocalAI)
+                {
+                    view.Visibility = Visibility.Collapsed;
+                }
+            }
+        }
+        catch
+        {
+        }
+    }
+}
