@@ -4,6 +4,7 @@
  */
 using Newtonsoft.Json;
 using System;
+using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -17,6 +18,16 @@ namespace AIService
 
         public static void WriteLog(string aMessage)
         {
+            try
+            {
+                using (StreamWriter writer = new StreamWriter(Path.Combine(LogPath, LogFileName), true))
+                {
+                    writer.WriteLine($"{DateTime.Now}: {aMessage}");
+                }
+            }
+            catch
+            {
+            }
         }
 
         public static async Task WriteRequestLog(string aUrl, HttpContent aPostData)

@@ -47,7 +47,7 @@ public class ImageGenerationEndpoint : EndpointBase, IImageGenerationEndpoint
   /// <param name="aRequest">The <see cref="ImageGenerationRequest"/>.</param>
   /// <returns><see cref="ImageResult"/>.</returns>
   public async Task<ImageResult> CreateImageAsync(ImageGenerationRequest aRequest)
-  { return await HttpPost<ImageResult>(postData: aRequest);
+  { return await HttpPost<ImageResult>(aPostData: aRequest);
   }
 
   #endregion

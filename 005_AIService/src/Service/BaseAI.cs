@@ -5,6 +5,7 @@ using AIService.Images;
 using AIService.Models;
 using Newtonsoft.Json.Linq;
 using SharpToken;
+using Model = AIService.Models.Model;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -247,7 +248,13 @@ namespace AIService.Service
         }
         public async Task PlayAudioStreamAsync(Stream audioStream)
         {
-
+            // The audio goes to a temporary mp3 file that the system's default player opens.
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".mp3");
+            using (var file = File.Create(path))
+            {
+                await audioStream.CopyToAsync(file);
+            }
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(path) { UseShellExecute = true });
         }
     }
 }

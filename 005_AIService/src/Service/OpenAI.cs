@@ -35,11 +35,11 @@ public class OpenAI : BaseAI
   /// Chat requests on this service always use ChatGPT_Turbo.
   /// </summary>
   public override AIService.Models.Model GetServiceChatModel(int aRequestToken)
-  { return Models.Model.ChatGPT_Turbo;
+  { return AIService.Models.Model.ChatGPT_Turbo;
   }
 
   public override AIService.Models.Model GetServiceEmbeddingModel()
-  { return Models.Model.ChatGPT_TextEmbedding;
+  { return AIService.Models.Model.ChatGPT_TextEmbedding;
   }
     
   /// <summary>
@@ -50,11 +50,11 @@ public class OpenAI : BaseAI
   { // 模型不同对应的最大值也不同
     try
     {
-      if (aModelName == Models.Model.GPT4)
+      if (aModelName == AIService.Models.Model.GPT4)
         return 8192;
-      if (aModelName == Models.Model.GPT4_Turbo || aModelName == Models.Model.GPT4_O)
+      if (aModelName == AIService.Models.Model.GPT4_Turbo || aModelName == AIService.Models.Model.GPT4_O)
         return 128000;
-      if (aModelName == Models.Model.ChatGPT_Turbo)
+      if (aModelName == AIService.Models.Model.ChatGPT_Turbo)
         return 16385;
     }
     catch
@@ -72,14 +72,14 @@ public class OpenAI : BaseAI
   public override async Task<float[]> GetEmbedding(string aPrompt)
   { var client = Embeddings;
     // The prompt is sent as a one-element array.
-    return await client.GetEmbeddingsAsync(Models.Model.ChatGPT_TextEmbedding, new String[]{ aPrompt });
+    return await client.GetEmbeddingsAsync(AIService.Models.Model.ChatGPT_TextEmbedding, new String[]{ aPrompt });
   }
   
   public override async Task<String> GetImageBase64(string aPrompt)
   { var client = ImageGenerations;
     // Asks DALL-E 3 for a 1024 image in high-definition quality, returned as base64 data rather
     // than a URL.
-    ImageGenerationRequest request = new ImageGenerationRequest(aPrompt, Models.Model.DALLE3, ImageSize._1024, ImageQuality.HighDefinition, ImageResponseFormat.B64_json);
+    ImageGenerationRequest request = new ImageGenerationRequest(aPrompt, AIService.Models.Model.DALLE3, ImageSize._1024, ImageQuality.HighDefinition, ImageResponseFormat.B64_json);
 
     var resultImageUrls = await client.CreateImageAsync(request);
     // Only the first returned image is used; First throws if the response holds no images.
@@ -91,13 +91,13 @@ public class OpenAI : BaseAI
     // ".mp3" is appended to the name, so aOutPath "out" and aFileName "reply" give out/reply.mp3,
     // matching the "mp3" format requested below.
     String outFilePath = Path.Combine(aOutPath, aFileName + ".mp3");
-    await client.SaveSpeechToFileAsync(aInput, outFilePath, "onyx", 1, "mp3", Models.Model.TTS_HD);
+    await client.SaveSpeechToFileAsync(aInput, outFilePath, "onyx", 1, "mp3", AIService.Models.Model.TTS_HD);
   }
   
   public override async Task PlaySpeechStream(string aInput)
   { var client = TextToSpeech;
     // The stream stays open until playback finishes and is disposed afterwards.
-    using (var stream = await client.GetSpeechAsStreamAsync(aInput, "onyx", 1, "mp3", Models.Model.TTS_HD))
+    using (var stream = await client.GetSpeechAsStreamAsync(aInput, "onyx", 1, "mp3", AIService.Models.Model.TTS_HD))
     {  await PlayAudioStreamAsync(stream);
     }
   }

@@ -68,15 +68,15 @@ public class SenseNovaAI : BaseAI
   { // 模型不同对应的最大值也不同
     try
     {
-      if (aModelName == Models.Model.SenseChat_5)
+      if (aModelName == AIService.Models.Model.SenseChat_5)
         return 128000;
-      if (aModelName == Models.Model.SenseChat)
+      if (aModelName == AIService.Models.Model.SenseChat)
         return 4000;
-      if (aModelName == Models.Model.SenseChat_32K)
+      if (aModelName == AIService.Models.Model.SenseChat_32K)
         return 32000;
-      if (aModelName == Models.Model.SenseChat_128K)
+      if (aModelName == AIService.Models.Model.SenseChat_128K)
         return 128000;
-      if (aModelName == Models.Model.SenseChat_Turbo)
+      if (aModelName == AIService.Models.Model.SenseChat_Turbo)
         return 32000;
     }
     catch

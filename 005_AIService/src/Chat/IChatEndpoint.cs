@@ -1,0 +1,7 @@
+namespace AIService.Chat
+{
+    public interface IChatEndpoint
+    {
+        Conversation CreateConversation();
+    }
+}
