@@ -39,7 +39,7 @@ namespace CytaNo
             if (GlobalHelperBase.CurrentAIConfiguration == null)
                 return false;
 
-            var index = GlobalHelperBase.CurrentAIConfiguration.GetServiceProviderIndex(AIService.AIServerType.Ollama.ToString());
+            var index = GlobalHelperBase.CurrentAIConfiguration.GetServiceProviderIndex(AIService.AIServerType.LocalAI.ToString());
             GlobalHelperBase.CurrentAIConfiguration.ServiceProviderIndex = (index == -1) ? 0 : index;
 
             return GlobalHelperBase.CurrentAIConfiguration.CheckOllama(aCheckChat, aCheckEmbedding, aDownload, aShowSuccessHint, aChatModelName).GetAwaiter().GetResult();

@@ -133,7 +133,7 @@ namespace AutoUpdateInstaller.Function
             {
    
                 aResourceName = "AutoUpdateInstaller.XML." + aResourceName + ".xml";
-                using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(aResourceName))
+                using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(aResourceName) ?? Assembly.GetExecutingAssembly().GetManifestResourceStream("AutoUpdateInstaller.XML.English (United States).xml"))
                 {
                     if (stream != null)
                     {

@@ -125,6 +125,8 @@ namespace AutoUpdateInstaller.ViewModels
                 {
                     case OfficeApplication.PowerPoint:
                         return "POWERPNT";
+                    case OfficeApplication.Word:
+                        return "WINWORD";
                     default:
                         return Office.ToString().ToUpper();
                 }
@@ -225,7 +227,7 @@ namespace AutoUpdateInstaller.ViewModels
                     else
                         return false;
                 }
-                if (CurrentUpdateConfig.UpdateMethod == UpdateMethod.Files)
+                if (CurrentUpdateConfig.UpdateMethod == UpdateMethod.FileComparison)
                 {
                     var fileList = CurrentUpdateConfig.Files; 
                     await OnShowProgressAsync(new ProgressArgs() { DealCount = fileList.Count , RunCount=1,TipProgressAction = "ProgressUpdate" });
@@ -270,7 +272,7 @@ namespace AutoUpdateInstaller.ViewModels
             }
             await OnCloseProgress();
             if (!doCancel) {
-                if (CurrentUpdateConfig.UpdateMethod == UpdateMethod.Files)
+                if (CurrentUpdateConfig.UpdateMethod == UpdateMethod.FileComparison)
                 {
                     await StartOffice();
                 }

@@ -192,7 +192,7 @@ namespace CytaNo.Function
 
         public string GetAIErrorText(AIActionFun aiAction, string aErrorCode)
         {
-            StatusType aStatusType = StatusType.None;
+            StatusType aStatusType = StatusType.Unknown;
 
             return GetAIErrorText(aiAction, aErrorCode, ref aStatusType);
         }
@@ -208,7 +208,7 @@ namespace CytaNo.Function
 
             aStatusType = aiAction.GetOpenAIDetailsType(aErrorCode);
 
-            if (aStatusType == StatusType.None)
+            if (aStatusType == StatusType.Unknown)
             {
                 tText = aErrorCode;
             }

@@ -255,7 +255,7 @@ namespace CytaNo.Function
         {
             try
             {
-                using (OpenFileDialog tgbDlg = new OpenFileDialog())
+                using (System.Windows.Forms.OpenFileDialog tgbDlg = new System.Windows.Forms.OpenFileDialog())
                 {
                     string tRegPath = RegistryAppRootPath;
 

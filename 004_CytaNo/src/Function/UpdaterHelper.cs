@@ -33,7 +33,7 @@ namespace CytaNo.Function
             UpdateCheckResult lCheckResult = JsonConvert.DeserializeObject<UpdateCheckResult>(lJsonStr);
 
             // 在UI线程处理结果
-            if (lCheckResult.ErrorCode != UpdateError.OK.ToString())
+            if (lCheckResult.ErrorCode != UpdateError.None.ToString())
             {
                 await ThreadHelper.RunOnUIThreadAsync(async () =>
                 {
@@ -53,7 +53,7 @@ namespace CytaNo.Function
 
                     UpdateCheckResult lUpdateResult = JsonConvert.DeserializeObject<UpdateCheckResult>(lUpdateJsonStr);
 
-                    if (lUpdateResult.ErrorCode != UpdateError.OK.ToString())
+                    if (lUpdateResult.ErrorCode != UpdateError.None.ToString())
                     {
                         await ThreadHelper.RunOnUIThreadAsync(async () =>
                         {

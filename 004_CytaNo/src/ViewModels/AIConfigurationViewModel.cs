@@ -104,7 +104,7 @@ namespace CytaNo.ViewModels
         public bool HideJalbetorAIGuide = false;
         public System.Collections.Generic.List<AIServerType> ChineseAIServerList;
 
-        public double ModelWidth;
+        public double ModelWidth { get; set; }
         public string ModelListString;
 
         private ExtendedObservableCollection<string> _ServiceProviderList = null;
@@ -440,7 +440,7 @@ namespace CytaNo.ViewModels
             string aRegName = GlobalHelperBase.CurrentRegistry.ReadValueFromRegistry<string>(aRegPath, "LicenseName", GlobalHelperBase.CurrentRegistry.DefaultString, false);
             string aRegCode = GlobalHelperBase.CurrentRegistry.ReadValueFromRegistry<string>(aRegPath, "LicenseCode", GlobalHelperBase.CurrentRegistry.DefaultString, false);
 
-            return CustomAI.GetAppRegistration(aRegName, aRegCode, AppIdentifier.JalbetorAI);
+            return CustomAI.GetAppRegistration(aRegName, aRegCode, AppIdentifier.KTO);
         }
 
         /// <summary>
@@ -660,7 +660,7 @@ namespace CytaNo.ViewModels
         {
             try
             {
-                this.Feature = nameof(IConfiguration.BtnAIConfiguration);
+                this.Feature = nameof(WindowHelperBase.BtnAIConfiguration);
                 ServiceProviderList = new ExtendedObservableCollection<string>
                 {
                     AIServerType.OpenAI.ToString(),
@@ -947,6 +947,7 @@ namespace CytaNo.ViewModels
                 CreateAIConfigurationJSONObject();
                 if (AllowRunAI)
                 {
+                    HideJalbetorAIGuide = true;
                     GlobalHelperBase.CurrentRegistry.WriteValueToRegistry(RegConfigPath, Feature + nameof(HideJalbetorAIGuide), GlobalHelperBase.CurrentRegistry.DefaultBoolTrue);
                     GlobalHelperBase.CurrentRegistry.WriteValueToRegistry(RegConfigPath, Feature + "AIConfigurationJSON", AIConfigurationJSON.ToString(), true);
                 }

@@ -134,7 +134,7 @@ namespace CytaNo.ViewModels
             if (ShowProgressEvent != null) await ShowProgressEvent(e);
         }
 
-        //return true if continue
+        //return true if cancelled
         public virtual async Task<bool> OnUpdateProgressAsync(long aExternalProgress = -1)
         {
             if (UpdateProgressEvent != null)
@@ -143,7 +143,7 @@ namespace CytaNo.ViewModels
             }
             else
             {
-                return true;
+                return false;
             }
         }
 

@@ -2,7 +2,7 @@ using GalaSoft.MvvmLight.Command;
 using CytaNo.Function;
 using System.Collections.ObjectModel;
 using System.Windows;
-using ActionBaseViewModel;
+using static CytaNo.ViewModels.ActionBaseViewModel;
 
 namespace CytaNo.ViewModels
 {

@@ -3,6 +3,7 @@
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Data;
+using CytaNo.Controls;
 using CytaNo.Function;
 using CytaNo.ViewModels;
 using static CytaNo.ViewModels.ActionBaseViewModel;
@@ -32,6 +33,12 @@ public partial class JalbetorAIGuideView : BaseView
         CandoBody.SetBinding(VisibilityProperty, new Binding("CandoBodyVisibility"));
         TermsOfUseBody.SetBinding(VisibilityProperty, new Binding("TermsOfUseBodyVisibility"));
         ConfigurationBody.SetBinding(VisibilityProperty, new Binding("ConfigurationBodyVisibility"));
+        ConfigurationBody.Children.Add(new AIConfigurationView());
+        foreach (var view in new[] { DashScopeAI, BaiduAI, ZhipuAI, SenseNovaAI })
+            view.SetBinding(VisibilityProperty, new Binding("DisplayChineseAIServer"));
+        BtnBack.SetBinding(System.Windows.Controls.Button.CommandProperty, new Binding("PreviousStepCommand"));
+        BtnNext.SetBinding(System.Windows.Controls.Button.CommandProperty, new Binding("NextStepCommand"));
+        BtnOK.SetBinding(IsEnabledProperty, new Binding("OkButtonEnable"));
 
         ShowWindow = true;
 
@@ -75,23 +82,23 @@ public partial class JalbetorAIGuideView : BaseView
                 new AIConfigurationViewModel.AIProvider(AIService.AIServerType.OpenAI.ToString(),
                     GlobalHelperBase.CurrentAIConfiguration.LearnOpenAIAPIKeyUrl,
                     GlobalHelperBase.CurrentAIConfiguration.CreateOpenAIAPIKeyUrl),
-                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.Google.ToString(),
+                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.GoogleAI.ToString(),
                     GlobalHelperBase.CurrentAIConfiguration.LearnGoogleAIAPIKeyUrl,
                     GlobalHelperBase.CurrentAIConfiguration.CreateGoogleAIAPIKeyUrl),
                 new AIConfigurationViewModel.AIProvider(AIService.AIServerType.LocalAI.ToString(),
                     GlobalHelperBase.CurrentAIConfiguration.LearnLocalAIAPIKeyUrl, ""),
-                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.AzureOpenAI.ToString(),
+                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.AzureAI.ToString(),
                     GlobalHelperBase.CurrentAIConfiguration.CreateAzureAPIKeyUrl, ""),
-                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.DashScope.ToString(),
+                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.DashScopeAI.ToString(),
                     GlobalHelperBase.CurrentAIConfiguration.LearnDashScopeAIAPIKeyUrl,
                     GlobalHelperBase.CurrentAIConfiguration.CreateDashScopeAIAPIKeyUrl),
-                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.Baidu.ToString(),
+                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.BaiduAI.ToString(),
                     GlobalHelperBase.CurrentAIConfiguration.LearnBaiduAIAPIKeyUrl,
                     GlobalHelperBase.CurrentAIConfiguration.CreateBaiduAIAPIKeyUrl),
-                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.Zhipu.ToString(),
+                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.ZhipuAI.ToString(),
                     GlobalHelperBase.CurrentAIConfiguration.LearnZhipuAIAPIKeyUrl,
                     GlobalHelperBase.CurrentAIConfiguration.CreateZhipuAIAPIKeyUrl),
-                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.SenseNova.ToString(),
+                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.SenseNovaAI.ToString(),
                     GlobalHelperBase.CurrentAIConfiguration.LearnSenseNovaAIAPIKeyUrl,
                     GlobalHelperBase.CurrentAIConfiguration.CreateSenseNovaAIAPIKeyUrl)
             };

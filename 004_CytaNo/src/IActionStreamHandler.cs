@@ -1,0 +1,9 @@
+namespace CytaNo
+{
+	public interface IActionStreamHandler
+	{
+		void HandleResult(string aResultJSON);
+
+		bool DoCancel();
+	}
+}
