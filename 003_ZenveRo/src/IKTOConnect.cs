@@ -1,5 +1,4 @@
 using CytaNo.Models;
-using CytaNo.Services;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
 using stdole;

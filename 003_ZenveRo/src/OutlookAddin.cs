@@ -21,6 +21,7 @@ using Version = System.Version;
 namespace ZenveRo
 {
     [Guid("FF2EF241-2321-4D51-98DD-E205AF7C1336"), ProgId("JalbetorAI.OutlookAddin")]
+    [ComVisible(true), ClassInterface(ClassInterfaceType.None), ComDefaultInterface(typeof(IKTOConnect))]
     public class OutlookAddin : IRibbonExtensibility, Extensibility.IDTExtensibility2, ICustomTaskPaneConsumer, IKTOConnect
     {
         public OutlookAddin()
@@ -29,7 +30,8 @@ namespace ZenveRo
 
         public void OnConnection(object Application, Extensibility.ext_ConnectMode ConnectMode, object AddInInst, ref System.Array custom)
         {
-            Startup((Microsoft.Office.Interop.Outlook.Application)Application, AddInInst, OutlookHelper.DLLKey);
+            // Outlook's COMAddIn has no GetLanguageDataFromMainDLL; only a hosting main DLL passes itself to Startup.
+            Startup((Microsoft.Office.Interop.Outlook.Application)Application, null, OutlookHelper.DLLKey);
             if (ConnectMode != Extensibility.ext_ConnectMode.ext_cm_Startup)
             {
                 this.OnStartupComplete(ref custom);
@@ -139,7 +141,7 @@ namespace ZenveRo
 
             GlobalHelper.CurrentLang.RefreshCurrentLangNode();
 
-            BaseTaskPaneViewModel.UpdateControlText();
+            BaseTaskPaneViewModel.UpdateControlText(false);
         }
         
         public string CheckUpdate(string aUpdateApp, string aLangID, string aVersion, string aUpdateUrl, string aLocalFiles, int aOfficeType, int aOfficeVersion, string aOfficeHwnd)

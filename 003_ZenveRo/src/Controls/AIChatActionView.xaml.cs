@@ -90,6 +90,18 @@ namespace ZenveRo.Controls {
             return GlobalHelper.CurrentOutlook.ExpandedTaskPaneHeight(this);
         }
 
+        private void BindEvent() {
+            AIChatActionTaskPane.VisibleStateChange += FeatureTaskPane_VisibleStateChange;
+            AIChatActionTaskPane.DockPositionStateChange += FeatureTaskPane_DockPositionStateChange;
+        }
+
+        private void UnbindEvent() {
+            if (AIChatActionTaskPane != null) {
+                AIChatActionTaskPane.VisibleStateChange -= FeatureTaskPane_VisibleStateChange;
+                AIChatActionTaskPane.DockPositionStateChange -= FeatureTaskPane_DockPositionStateChange;
+            }
+        }
+
         private void FeatureTaskPane_VisibleStateChange(CustomTaskPane CustomTaskPaneInst) => GlobalHelper.CurrentRibbon.UpdateRibbonUI();
 
         private void FeatureTaskPane_DockPositionStateChange(CustomTaskPane CustomTaskPaneInst) {
@@ -185,7 +197,8 @@ namespace ZenveRo.Controls {
                 if (e.Key == Key.Return) {
                     if ((Keyboard.Modifiers & ModifierKeys.Shift) != (ModifierKeys.Shift)) {
                         e.Handled = true; // Handle the Enter key
-                        DataContextViewModel.ChatCommandExecute();
+                        if (DataContextViewModel.ChatEnabled)
+                            DataContextViewModel.ChatCommandExecute();
                         return;
                     }
                 }

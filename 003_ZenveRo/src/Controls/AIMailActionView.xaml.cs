@@ -2,7 +2,6 @@ using CytaNo.Controls;
 using CytaNo.Models;
 using ZenveRo.Function;
 using ZenveRo.Models;
-using ZenveRo.Utilities;
 using ZenveRo.ViewModels;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
@@ -173,6 +172,45 @@ namespace ZenveRo.Controls
             }
             catch
             {
+            }
+        }
+
+        private void BindEvent()
+        {
+            AIMailActionTaskPane.VisibleStateChange += FeatureTaskPane_VisibleStateChange;
+            AIMailActionTaskPane.DockPositionStateChange += FeatureTaskPane_DockPositionStateChange;
+            InspectorEventInfo = WindowInfo as InspectorEvents_10_Event;
+            ExplorerEventInfo = WindowInfo as ExplorerEvents_10_Event;
+            if (InspectorEventInfo != null)
+            {
+                InspectorEventInfo.Activate += FeatureTaskPane_Activate;
+                InspectorEventInfo.Close += FeatureTaskPane_Close;
+            }
+            if (ExplorerEventInfo != null)
+            {
+                ExplorerEventInfo.Activate += FeatureTaskPane_Activate;
+                ExplorerEventInfo.Close += FeatureTaskPane_Close;
+            }
+        }
+
+        private void UnbindEvent()
+        {
+            if (AIMailActionTaskPane != null)
+            {
+                AIMailActionTaskPane.VisibleStateChange -= FeatureTaskPane_VisibleStateChange;
+                AIMailActionTaskPane.DockPositionStateChange -= FeatureTaskPane_DockPositionStateChange;
+            }
+            if (InspectorEventInfo != null)
+            {
+                InspectorEventInfo.Activate -= FeatureTaskPane_Activate;
+                InspectorEventInfo.Close -= FeatureTaskPane_Close;
+                InspectorEventInfo = null;
+            }
+            if (ExplorerEventInfo != null)
+            {
+                ExplorerEventInfo.Activate -= FeatureTaskPane_Activate;
+                ExplorerEventInfo.Close -= FeatureTaskPane_Close;
+                ExplorerEventInfo = null;
             }
         }
 

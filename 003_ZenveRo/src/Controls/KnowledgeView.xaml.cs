@@ -1,8 +1,6 @@
 using CytaNo.Controls;
-using CytaNo.Services;
 using ZenveRo.Function;
 using ZenveRo.Models;
-using ZenveRo.Utilities;
 using ZenveRo.ViewModels;
 using Microsoft.Office.Interop.Outlook;
 using System.Net.WebSockets;

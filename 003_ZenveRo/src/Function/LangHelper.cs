@@ -1,5 +1,6 @@
 using ZenveRo.Properties;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ZenveRo.Function
 {
@@ -33,7 +34,7 @@ namespace ZenveRo.Function
 
         public override Dictionary<int, LanguageInfo> GetLangResources()
         {
-            return new Dictionary<int, LanguageInfo>
+            var lLangDic = new Dictionary<int, LanguageInfo>
             {
                 //English (United States) 
                 { 1033, new LanguageInfo(Resources.English__United_States_, "English (United States)", "English (United States)") },
@@ -134,6 +135,15 @@ namespace ZenveRo.Function
                 //Norwegian (Bokmål) 
                 { 1044, new LanguageInfo(null, "Norwegian", "Norsk") },
             };
+            // A language without a pack of its own shows the English texts.
+            foreach (int lLangID in lLangDic.Keys.ToList())
+            {
+                if (lLangDic[lLangID].Resource == null)
+                {
+                    lLangDic[lLangID] = new LanguageInfo(Resources.English__United_States_, lLangDic[lLangID].Title, lLangDic[lLangID].NativeTitle);
+                }
+            }
+            return lLangDic;
         }
 
         public override void InitializeCommonString()

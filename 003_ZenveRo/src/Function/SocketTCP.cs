@@ -5,7 +5,6 @@ using System.Threading;
 using Newtonsoft.Json.Linq;
 using System.Diagnostics;
 using System.Windows.Forms;
-using CytaNo.Resources;
 
 namespace ZenveRo.Function
 {

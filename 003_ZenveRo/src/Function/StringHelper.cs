@@ -1,5 +1,4 @@
 using CytaNo.Function;
-using CytaNo.Resources;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using CytaNo.Resources;
 using Microsoft.Office.Interop.Outlook;
 using System;
 using System.Threading.Tasks;

@@ -18,6 +18,7 @@ namespace ZenveRo.TaskPane
 {
 	[System.Runtime.InteropServices.Guid("6258ABC3-EFB3-42FE-A176-787404CD9399")]
 	[System.Runtime.InteropServices.ProgId("JalbetorAI.Outlook.AIChatActionTaskPane")]
+	[System.Runtime.InteropServices.ComVisible(true)]
 	public class AIChatActionTaskPane : System.Windows.Forms.UserControl
 	{
 		/// <summary>

@@ -17,6 +17,7 @@ namespace ZenveRo.TaskPane
 {
 	[System.Runtime.InteropServices.Guid("8DE0FDD7-0408-4677-91F2-2A5FFBF6C934")]
 	[System.Runtime.InteropServices.ProgId("JalbetorAI.Outlook.AIMailActionTaskPane")]
+	[System.Runtime.InteropServices.ComVisible(true)]
 	public class AIMailActionTaskPane : System.Windows.Forms.UserControl
 	{
 		/// <summary>

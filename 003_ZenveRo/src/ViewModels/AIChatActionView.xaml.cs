@@ -3,7 +3,6 @@
  * toggle, starts the pane hidden and docked on the right, and then runs the shared configuration
  * step.
  */
-using AIService.AIChat;
 using GalaSoft.MvvmLight.Command;
 using ZenveRo.Function;
 using ZenveRo.Models;
@@ -30,12 +29,12 @@ namespace ZenveRo.ViewModels
 
 		public override int GetExpandedTaskPaneWidth(Microsoft.Office.Core.CustomTaskPane aFeatureTaskPane)
 		{
-			return 0;
+			return ((AIChatActionTaskPane)aFeatureTaskPane.ContentControl).GetExpandedTaskPaneWidth();
 		}
 
 		public override int GetExpandedTaskPaneHeight(Microsoft.Office.Core.CustomTaskPane aFeatureTaskPane)
 		{
-			return 0;
+			return ((AIChatActionTaskPane)aFeatureTaskPane.ContentControl).GetExpandedTaskPaneHeight();
 		}
 	}
 }

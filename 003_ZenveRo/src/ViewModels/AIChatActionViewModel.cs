@@ -423,9 +423,9 @@ namespace ZenveRo.ViewModels
                     this.StopChatDispose();
                     if (!string.IsNullOrEmpty(message))
                     {
-                        GlobalHelper.CurrentDialog.ShowMessageText(message, title: this.TitleText);
+                        GlobalHelper.CurrentDialog.ShowMessageText(message, aTitleText: this.TitleText);
                     }
-                    if (AIService.Service.BaseAI.CheckRunAISetting(status: status))
+                    if (AIService.Service.BaseAI.CheckRunAISetting(aStatusType: status))
                     {
                         AISettingViewModel.RunAISetting();
                         this.RunAISettingAfter();

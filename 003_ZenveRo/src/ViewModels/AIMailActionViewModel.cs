@@ -98,7 +98,7 @@ namespace ZenveRo.ViewModels
             set { Set(ref _ChatEnabled, value); }
         }
 
-        private string _AnswerValue;
+        private string _AnswerValue = string.Empty;
         public string AnswerValue
         {
             get { return _AnswerValue; }
@@ -499,7 +499,7 @@ namespace ZenveRo.ViewModels
                 if (!RunChat)
                 {
                     bool pythonRun = ReplyAction;
-                    bool result = await GlobalHelper.CurrentAIConfiguration.CheckOllama(true, pythonRun);
+                    bool result = await GlobalHelper.CurrentAIConfiguration.CheckOllama(true, pythonRun, true, false);
                     if (!result)
                         return;
 
@@ -718,7 +718,7 @@ namespace ZenveRo.ViewModels
             try
             {
                 bool pythonRun = ReplyAction;
-                bool result = await GlobalHelper.CurrentAIConfiguration.CheckOllama(true, pythonRun);
+                bool result = await GlobalHelper.CurrentAIConfiguration.CheckOllama(true, pythonRun, true, false);
                 if (!result)
                     return;
 
@@ -743,7 +743,7 @@ namespace ZenveRo.ViewModels
         {
             StopChat = new CancellationTokenSource();
             var stopToken = StopChat.Token;
-            StatusType errDetail = StatusType.OK;
+            StatusType errDetail = StatusType.Success;
             string errText = string.Empty;
             try
             {

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ServiceModel.Configuration;
 using System.Threading.Tasks;
 using System.Windows;
-using JalbetorAI.AIService;
 using CytaNo.ViewModels;
 using CytaNo.Views;
 using ZenveRo.Function;
@@ -87,7 +86,7 @@ namespace ZenveRo.ViewModels
         /// <summary>
         /// 显示AI设置
         /// </summary>
-        /// <param name="aSettingIndex">索引菜单位置: -1账号 0操作 1知识库</param>
+        /// <param name="aSettingIndex">索引菜单位置: -1上次页面 0AI配置 1操作 2知识库</param>
         public static bool RunAISetting(int aSettingIndex = -1)
         {
 

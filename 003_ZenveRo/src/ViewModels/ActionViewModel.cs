@@ -22,8 +22,6 @@ namespace ZenveRo.ViewModels
             get { return _ActionDataContext.Value; }
         }
 
-        private string _RoleValue;
-
         public string RoleValue
         {
             get
@@ -32,14 +30,13 @@ namespace ZenveRo.ViewModels
             }
             set
             {
-                if (Set(ref _RoleValue, value))
+                if (Action.Role != value)
                 {
                     Action.Role = value;
+                    RaisePropertyChanged(nameof(RoleValue));
                 }
             }
         }
-
-        private string _CommandValue;
 
         public string CommandValue
         {
@@ -49,9 +46,10 @@ namespace ZenveRo.ViewModels
             }
             set
             {
-                if (Set(ref _CommandValue, value))
+                if (Action.Command != value)
                 {
                     Action.Command = value;
+                    RaisePropertyChanged(nameof(CommandValue));
                 }
             }
         }
@@ -83,8 +81,6 @@ namespace ZenveRo.ViewModels
             }
         }
 
-        private int _LanguageIndex;
-
         public int LanguageIndex
         {
             get
@@ -93,9 +89,10 @@ namespace ZenveRo.ViewModels
             }
             set
             {
-                if (Set(ref _LanguageIndex, value))
+                if (Action.LanguageIndex != value)
                 {
                     Action.LanguageIndex = value;
+                    RaisePropertyChanged(nameof(LanguageIndex));
                 }
             }
         }
@@ -297,6 +294,11 @@ namespace ZenveRo.ViewModels
                 {
                     ActionList = JsonConvert.DeserializeObject<ObservableCollection<AIAction>>(aActionList);
                     ActionIndex = GlobalHelper.CurrentRegistry.ReadValueFromRegistry(RegConfigPath, $"{Feature}ActionIndex", GlobalHelper.CurrentRegistry.DefaultIndex);
+                }
+                else
+                {
+                    ActionList = null;
+                    InitializeActionList();
                 }
             }
             catch

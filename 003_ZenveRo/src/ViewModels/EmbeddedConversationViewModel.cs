@@ -10,7 +10,7 @@ using GalaSoft.MvvmLight.Command;
 using CytaNo.Models;
 using CytaNo.ViewModels;
 using ZenveRo.Function;
-using ZenveRo.Function.RibbonHelper;
+using static ZenveRo.Function.RibbonHelper;
 using ZenveRo.Models;
 using System.Collections.Generic;
 using System.Linq;
@@ -122,7 +122,7 @@ namespace ZenveRo.ViewModels
             try
             {
                 // The dialog caption reuses the localized text of the "more" tooltip.
-                await GlobalHelper.CurrentDialog.ShowMessageText(aSearchConversation.DisplayContent, caption: MoreToolTip);
+                await GlobalHelper.CurrentDialog.ShowMessageText(aSearchConversation.DisplayContent, aTitleText: MoreToolTip);
             }
             catch
             { }

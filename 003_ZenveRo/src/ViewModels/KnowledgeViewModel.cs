@@ -265,7 +265,7 @@ namespace ZenveRo.ViewModels
         {
             try
             {
-                if (!await ZenveRo.Function.GlobalHelper.CurrentAIConfiguration.CheckOllama(false, true, true))
+                if (!await ZenveRo.Function.GlobalHelper.CurrentAIConfiguration.CheckOllama(false, true, true, false))
                 {
                     return;
                 }
@@ -409,7 +409,7 @@ namespace ZenveRo.ViewModels
 
                 if (aViewModel != null)
                 {
-                    if (await aViewModel.OnUpdateProgressAsync(result: -1))
+                    if (await aViewModel.OnUpdateProgressAsync(aExternalProgress: -1))
                     {
                         CancelSource?.Cancel();
                         await aViewModel.OnCloseProgress(false);
@@ -418,7 +418,7 @@ namespace ZenveRo.ViewModels
                 }
                 else if (aProgress != null)
                 {
-                    if (await GlobalHelper.CurrentWindow.UpdateProgress(aProgress, result: -1))
+                    if (await GlobalHelper.CurrentWindow.UpdateProgress(aProgress, aExternalProgress: -1))
                     {
                         CancelSource?.Cancel();
                         GlobalHelper.CurrentWindow.CloseProgressHandler(aProgress, false);
@@ -543,7 +543,7 @@ namespace ZenveRo.ViewModels
 
             string currentBody = aMailItem.Body;
             CancellationTokenSource CancelSource = new CancellationTokenSource();
-            if (!await ZenveRo.Function.GlobalHelper.CurrentAIConfiguration.CheckOllama(false, true, false))
+            if (!await ZenveRo.Function.GlobalHelper.CurrentAIConfiguration.CheckOllama(false, true, false, false))
             {
                 return;
             }
@@ -599,7 +599,7 @@ namespace ZenveRo.ViewModels
 
             try
             {
-                if (!await ZenveRo.Function.GlobalHelper.CurrentAIConfiguration.CheckOllama(false, true, true))
+                if (!await ZenveRo.Function.GlobalHelper.CurrentAIConfiguration.CheckOllama(false, true, true, false))
                 {
                     return;
                 }
@@ -610,7 +610,7 @@ namespace ZenveRo.ViewModels
 
                 if (selectionCount == 0)
                 {
-                    await GlobalHelper.CurrentDialog.ShowMessage($"HintUploadMailINotSelect", featureText: featureText);
+                    await GlobalHelper.CurrentDialog.ShowMessage($"HintUploadMailINotSelect", aTitleText: featureText);
                     return;
                 }
 
@@ -687,8 +687,8 @@ namespace ZenveRo.ViewModels
                 if (!CancelSource.Token.IsCancellationRequested)
                 {
                     await GlobalHelper.CurrentDialog.ShowMessage(Feature + "UploadMailISuccess"
-                        , featureText: featureText
-                        , aParams: new object[] { UploadMailI, UploadConversation }
+                        , aTitleText: featureText
+                        , args: new object[] { UploadMailI, UploadConversation }
                     );
                 }
                 return;

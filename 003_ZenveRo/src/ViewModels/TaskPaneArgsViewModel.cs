@@ -1,14 +1,10 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using JalbetorAI.AIService;
 using CytaNo.Function;
-using CytaNo.Function.Config;
 using CytaNo.ViewModels;
 using CytaNo.Views;
 using ZenveRo.Function;
 using ZenveRo.Models;
-using ZenveRo.ParseMethod;
-using ZenveRo.Res;
 using ZenveRo.TaskPane;
 using ZenveRo.Views;
 using Markdig;
@@ -103,6 +99,7 @@ namespace ZenveRo.ViewModels
                         {
                             lCurrentMailTaskPane.Release();
                         }
+                        (lCurrentTaskPane.ContentControl as AIChatActionTaskPane)?.Release();
                     }
                     catch { }
                     lCurrentTaskPane = null;
@@ -153,6 +150,7 @@ namespace ZenveRo.ViewModels
                         {
                             lCurrentMailTaskPane.UpdateControlText(aOnlyUpdateSetting);
                         }
+                        (lCurrentTaskPane.ContentControl as AIChatActionTaskPane)?.UpdateControlText();
                     }
                     catch { }
                     lCurrentTaskPane = null;

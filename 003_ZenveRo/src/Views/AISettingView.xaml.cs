@@ -40,6 +40,10 @@ namespace ZenveRo.Views
                 DataContextViewModel.SettingIndex = aSettingIndex;
             }
 
+            DataContextViewModel.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(AISettingViewModel.SettingIndex)) ShowSettingPage(); };
+
+            ShowSettingPage();
+
             ShowWindow = true;
         }
 
@@ -77,7 +81,11 @@ namespace ZenveRo.Views
 
         private void SettingList_ItemInvoked(object sender, HamburgerMenuItemInvokedEventArgs args)
         {
+            DataContextViewModel.SettingIndex = ((System.Collections.IList)SettingList.ItemsSource).IndexOf(args.InvokedItem);
+
             SettingList.Content = args.InvokedItem;
         }
+
+        private void ShowSettingPage() => SettingList.Content = ((System.Collections.IList)SettingList.ItemsSource)[DataContextViewModel.SettingIndex];
     }
 }
