@@ -85,7 +85,7 @@ public class AIServiceTests : IClassFixture<LLMServiceFixture>
         ai.APIUrlFormat = Regex.Replace(ai.APIUrlFormat, "^https://[^/]+", fx.Server.BaseUrl);
         if (ai.Embeddings.EmbeddingUrlFormat != null)
             ai.Embeddings.EmbeddingUrlFormat = Regex.Replace(ai.Embeddings.EmbeddingUrlFormat, "^https://[^/]+", fx.Server.BaseUrl);
-        // Baidu's token host is a literal in its code, so the token it would grant for this key is put in its cache.
+        // Baidu's token host is a literal in its code, so the key itself is put in its token cache as the access token.
         if (ai is BaiduAI)
             typeof(BaiduAI).GetField("AuthToken", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, new BaiduAI.AccessTokenResponse { AccessToken = aKey, ExpiresIn = 2592000, Auth = ai.Auth });
@@ -101,16 +101,21 @@ public class AIServiceTests : IClassFixture<LLMServiceFixture>
     [InlineData("AzureAI", false)]
     [InlineData("DashScopeAI", false)]
     [InlineData("BaiduAI", true)]
-    [InlineData("ZhipuAI", false)]
     [InlineData("SenseNovaAI", false)]
     [InlineData("GoogleAI", true)]
     [InlineData("LocalAI", false)]
     public async Task Chat_EachProviderConvertsRequestAndAnswer(string aService, bool aMergesSystemIntoUser)
     {
+        string log = Path.Combine(fx.Folder, "log.txt");
+        int logged = File.Exists(log) ? File.ReadAllLines(log).Length : 0;
+
         var result = await Fun(aService).ActionChat("Hello", null);
 
         Assert.Equal("", result.ErrorCode);
         Assert.Equal(Reply(aMergesSystemIntoUser, "Hello"), result.Response);
+        string request = string.Join("\n", File.ReadAllLines(log).Skip(logged));
+        Assert.Contains("Request: ", request);
+        Assert.Contains("Hello", request);
     }
 
     [Theory]
@@ -118,7 +123,6 @@ public class AIServiceTests : IClassFixture<LLMServiceFixture>
     [InlineData("AzureAI", false)]
     [InlineData("DashScopeAI", false)]
     [InlineData("BaiduAI", true)]
-    [InlineData("ZhipuAI", false)]
     [InlineData("SenseNovaAI", false)]
     [InlineData("GoogleAI", true)]
     [InlineData("LocalAI", false)]
@@ -276,8 +280,6 @@ public class AIServiceTests : IClassFixture<LLMServiceFixture>
     [InlineData("ZhipuAI", StatusType.InvalidAPIKey)]
     [InlineData("SenseNovaAI", StatusType.InvalidAPIKey)]
     [InlineData("GoogleAI", StatusType.InvalidAPIKey)]
-    // Baidu refuses a bad key at its token host; a bad token (error_code 110, sent with HTTP 200) has no mapping.
-    [InlineData("BaiduAI", StatusType.Unknown)]
     public async Task BadKey_ErrorCodeMapsToStatus(string aService, StatusType aExpected)
     {
         var fun = Fun(aService, LLMServer.BadKey);

@@ -21,7 +21,7 @@ namespace AIService.Chat
 
 		public ChatMessage(ChatMessageRole aRole, string aContent)
 		{
-			Role = aRole.ToString();
+			Role = aRole?.ToString();
 			Content = aContent;
 		}
 	}
