@@ -8,7 +8,7 @@ using System.Text;
 
 namespace Microsoft.Office.Interop.Outlook
 {
-    public enum OlDefaultFolders { olFolderSentMail = 5, olFolderInbox = 6 }
+    public enum OlDefaultFolders { olFolderSentMail = 5 }
     public enum OlObjectClass { olExplorer = 34, olInspector = 35 }
 
     public delegate void ApplicationEvents_11_ItemSendEventHandler(object Item, ref bool Cancel);
@@ -52,7 +52,6 @@ namespace Microsoft.Office.Interop.Outlook
         public NameSpace Session { get; }
         public Explorers Explorers { get; }
         public Inspectors Inspectors { get; }
-        public NameSpace GetNamespace(string Type) => Session;
         public object ActiveWindow() => windows.LastOrDefault();
         public Explorer ActiveExplorer() => windows.OfType<Explorer>().LastOrDefault();
 
