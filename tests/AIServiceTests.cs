@@ -96,14 +96,15 @@ public class AIServiceTests : IClassFixture<LLMServiceFixture>
         ? $"Reply to 1 message(s): {Role}\r\n{Command}\r\n{aInput}"
         : $"Reply to 2 message(s): {Command}\r\n{aInput}";
 
+    // Each provider with whether its conversion merges the system message into the user's.
+    public static TheoryData<string, bool> ChatProviders => new()
+    {
+        { "OpenAI", false }, { "AzureAI", false }, { "DashScopeAI", false }, { "BaiduAI", true },
+        { "SenseNovaAI", false }, { "GoogleAI", true }, { "LocalAI", false },
+    };
+
     [Theory]
-    [InlineData("OpenAI", false)]
-    [InlineData("AzureAI", false)]
-    [InlineData("DashScopeAI", false)]
-    [InlineData("BaiduAI", true)]
-    [InlineData("SenseNovaAI", false)]
-    [InlineData("GoogleAI", true)]
-    [InlineData("LocalAI", false)]
+    [MemberData(nameof(ChatProviders))]
     public async Task Chat_EachProviderConvertsRequestAndAnswer(string aService, bool aMergesSystemIntoUser)
     {
         string log = Path.Combine(fx.Folder, "log.txt");
@@ -119,13 +120,7 @@ public class AIServiceTests : IClassFixture<LLMServiceFixture>
     }
 
     [Theory]
-    [InlineData("OpenAI", false)]
-    [InlineData("AzureAI", false)]
-    [InlineData("DashScopeAI", false)]
-    [InlineData("BaiduAI", true)]
-    [InlineData("SenseNovaAI", false)]
-    [InlineData("GoogleAI", true)]
-    [InlineData("LocalAI", false)]
+    [MemberData(nameof(ChatProviders))]
     public async Task StreamedChat_EachProviderHandsOverItsChunks(string aService, bool aMergesSystemIntoUser)
     {
         var chunks = new List<string>();
