@@ -1,4 +1,4 @@
-// Stand-in for the Office Core interop (ribbon, custom task panes) and the task-pane factory of a plain in-memory Outlook.
+// Stand-in for the Office Core interop (ribbon, custom task panes, command bars) and the task-pane factory of a plain in-memory Outlook.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -44,6 +44,16 @@ namespace Microsoft.Office.Core
 
         public event _CustomTaskPaneEvents_VisibleStateChangeEventHandler VisibleStateChange;
         public event _CustomTaskPaneEvents_DockPositionStateChangeEventHandler DockPositionStateChange;
+    }
+
+    // A window's command bars: ExecuteMso runs the window's built-in command of that id.
+    public class CommandBars
+    {
+        private readonly Action<string> execute;
+
+        internal CommandBars(Action<string> Execute) => execute = Execute;
+
+        public void ExecuteMso(string idMso) => execute(idMso);
     }
 
     // The in-memory host's factory: there is no COM here, so the control is found by its [ProgId] among the loaded assemblies.

@@ -1,4 +1,4 @@
-// Stand-in for the Outlook interop and a plain in-memory Outlook: accounts with mail folders, explorers, inspectors and their events.
+// Stand-in for the Outlook interop and a plain in-memory Outlook: accounts with mail folders, explorers, inspectors, their Reply command and their events.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -250,6 +250,17 @@ namespace Microsoft.Office.Interop.Outlook
         public event InspectorsEvents_NewInspectorEventHandler NewInspector;
     }
 
+    internal static class Commands
+    {
+        // Runs a window's built-in command; "Reply" opens the reply to Item in a new inspector, which becomes the active window.
+        internal static void Execute(string idMso, object Item)
+        {
+            if (idMso != "Reply")
+                throw new COMException("The command " + idMso + " is not available.");
+            (Item as MailItem)?.Reply().Display();
+        }
+    }
+
     public class Explorer : ExplorerEvents_10_Event
     {
         private readonly Application application;
@@ -261,6 +272,7 @@ namespace Microsoft.Office.Interop.Outlook
         // Read late-bound (dynamic) by the add-in, so an int as COM hands it over.
         public int Class => (int)OlObjectClass.olExplorer;
         public Selection Selection { get; private set; } = new Selection(new object[0]);
+        public Core.CommandBars CommandBars => new Core.CommandBars(idMso => Commands.Execute(idMso, Selection.Count > 0 ? Selection[1] : null));
 
         // Replaces the selection and raises SelectionChange.
         public void Select(params object[] Items)
@@ -295,6 +307,7 @@ namespace Microsoft.Office.Interop.Outlook
         public object CurrentItem { get; }
         // The editor works on the mail's body itself.
         public object WordEditor { get; }
+        public Core.CommandBars CommandBars => new Core.CommandBars(idMso => Commands.Execute(idMso, CurrentItem));
 
         public void Activate() { application.Show(this); activate?.Invoke(); }
         public void Close() { application.Hide(this); close?.Invoke(); }

@@ -40,7 +40,7 @@ namespace ZenveRo.Views
                 DataContextViewModel.SettingIndex = aSettingIndex;
             }
 
-            DataContextViewModel.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(AISettingViewModel.SettingIndex)) ShowSettingPage(); };
+            DataContextViewModel.PropertyChanged += DataContextViewModel_PropertyChanged;
 
             ShowSettingPage();
 
@@ -79,6 +79,14 @@ namespace ZenveRo.Views
             this.Close();
         }
 
+        private void DataContextViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(AISettingViewModel.SettingIndex))
+            {
+                ShowSettingPage();
+            }
+        }
+
         private void SettingList_ItemInvoked(object sender, HamburgerMenuItemInvokedEventArgs args)
         {
             DataContextViewModel.SettingIndex = ((System.Collections.IList)SettingList.ItemsSource).IndexOf(args.InvokedItem);
@@ -86,6 +94,11 @@ namespace ZenveRo.Views
             SettingList.Content = args.InvokedItem;
         }
 
-        private void ShowSettingPage() => SettingList.Content = ((System.Collections.IList)SettingList.ItemsSource)[DataContextViewModel.SettingIndex];
+        private void ShowSettingPage()
+        {
+            SettingList.SelectedIndex = DataContextViewModel.SettingIndex;
+
+            SettingList.Content = ((System.Collections.IList)SettingList.ItemsSource)[DataContextViewModel.SettingIndex];
+        }
     }
 }

@@ -6,13 +6,15 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
+using System.Windows.Input;
 
 namespace MahApps.Metro.Controls
 {
-    /// <summary>List of items beside the content; choosing an item raises ItemInvoked.</summary>
+    /// <summary>List of items beside the content; clicking an item raises ItemInvoked.</summary>
     public class HamburgerMenu : ContentControl
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(IEnumerable), typeof(HamburgerMenu));
+        public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register(nameof(SelectedIndex), typeof(int), typeof(HamburgerMenu), new PropertyMetadata(-1));
 
         public HamburgerMenu()
         {
@@ -20,11 +22,14 @@ namespace MahApps.Metro.Controls
             list.SetValue(DockPanel.DockProperty, Dock.Left);
             list.SetValue(ItemsControl.DisplayMemberPathProperty, nameof(HamburgerMenuIconItem.Label));
             list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(ItemsSource)) { RelativeSource = RelativeSource.TemplatedParent });
-            list.AddHandler(Selector.SelectionChangedEvent, new SelectionChangedEventHandler((s, e) =>
+            list.SetBinding(Selector.SelectedIndexProperty, new Binding(nameof(SelectedIndex)) { RelativeSource = RelativeSource.TemplatedParent, Mode = BindingMode.TwoWay });
+            // A click on an item invokes it, also when it is already selected.
+            list.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler((s, e) =>
             {
-                if (e.OriginalSource == s && ((ListBox)s).SelectedItem != null)
-                    ItemInvoked?.Invoke(this, new HamburgerMenuItemInvokedEventArgs { InvokedItem = ((ListBox)s).SelectedItem });
-            }));
+                var item = ItemsControl.ContainerFromElement((ListBox)s, (DependencyObject)e.OriginalSource) as ListBoxItem;
+                if (item != null)
+                    ItemInvoked?.Invoke(this, new HamburgerMenuItemInvokedEventArgs { InvokedItem = ((ListBox)s).ItemContainerGenerator.ItemFromContainer(item) });
+            }), true);
             var dock = new FrameworkElementFactory(typeof(DockPanel));
             dock.AppendChild(list);
             dock.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
@@ -34,6 +39,7 @@ namespace MahApps.Metro.Controls
         public event EventHandler<HamburgerMenuItemInvokedEventArgs> ItemInvoked;
 
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
     }
 
     public class HamburgerMenuItemCollection : ObservableCollection<HamburgerMenuIconItem> { }
