@@ -32,6 +32,7 @@ namespace ZenveRo
         {
             // Outlook's COMAddIn has no GetLanguageDataFromMainDLL; only a hosting main DLL passes itself to Startup.
             Startup((Microsoft.Office.Interop.Outlook.Application)Application, null, OutlookHelper.DLLKey);
+            GlobalHelper.CurrentOutlook?.BindEvents();
             if (ConnectMode != Extensibility.ext_ConnectMode.ext_cm_Startup)
             {
                 this.OnStartupComplete(ref custom);

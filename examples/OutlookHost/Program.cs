@@ -63,8 +63,8 @@ namespace OutlookHost
 
             addin.ToggleButton_OnAction(new RibbonControl("tbtnAIMailAction"), true);
             addin.ToggleButton_OnAction(new RibbonControl("tbtnAIChatAction"), true);
-            addin.Button_OnAction(new RibbonControl("btnUploadMailI"));
             explorer.Select(mails[0]);
+            addin.Button_OnAction(new RibbonControl("btnUploadMailI"));
             new MailItem(outlook) { Subject = "Follow-up", To = "colleague@example.org", Body = "Thanks for the report.", SendUsingAccount = account }.Send();
 
             // Outlook docks the visible panes beside its window; here each gets a window of its own.

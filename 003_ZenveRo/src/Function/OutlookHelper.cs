@@ -43,7 +43,13 @@ namespace ZenveRo.Function
             AIChatActionTaskPaneData = new AIChatActionTaskPaneViewModel();
             OutlookExplorers = OutlookApplication.Explorers;
             OutlookInspectors = OutlookApplication.Inspectors;
+        }
+
+        // Only when Outlook loads the add-in itself; a hosting program forwards these events through ObjectEvent.
+        public void BindEvents()
+        {
             ((ApplicationEvents_11_Event)OutlookApplication).ItemSend += OutlookApplicationEvents_ItemSend;
+            ((ExplorersEvents_Event)OutlookExplorers).NewExplorer += BindSelectionChange;
             ((ExplorersEvents_Event)OutlookExplorers).NewExplorer += Explorers_NewExplorer;
             ((InspectorsEvents_Event)OutlookInspectors).NewInspector += Inspectors_NewInspector;
             if (OutlookApplication.ActiveExplorer() != null)
@@ -68,6 +74,7 @@ namespace ZenveRo.Function
                 }
                 BaseTaskPaneViewModel.Release();
                 ((ApplicationEvents_11_Event)OutlookApplication).ItemSend -= OutlookApplicationEvents_ItemSend;
+                ((ExplorersEvents_Event)OutlookExplorers).NewExplorer -= BindSelectionChange;
                 ((ExplorersEvents_Event)OutlookExplorers).NewExplorer -= Explorers_NewExplorer;
                 ((InspectorsEvents_Event)OutlookInspectors).NewInspector -= Inspectors_NewInspector;
                 foreach (Explorer lExplorer in SelectionExplorers)
@@ -96,7 +103,6 @@ namespace ZenveRo.Function
 
         public void Explorers_NewExplorer(Explorer aExplorer)
         {
-            BindSelectionChange(aExplorer);
             OpenTaskPanes(aExplorer);
         }
 

@@ -42,21 +42,39 @@ namespace CytaNo.Controls
             {
                 ServiceProviderView.Visibility = ShowServiceProviderView ? Visibility.Visible : Visibility.Collapsed;
                 if (!ShowServiceProviderView)
+                {
                     return;
+                }
 
                 var lConfig = GlobalHelperBase.CurrentAIConfiguration;
                 string lName = sender as string;
                 string lLearnUrl;
                 switch (lName)
                 {
-                    case nameof(AIServerType.OpenAI): lLearnUrl = lConfig.LearnOpenAIAPIKeyUrl; break;
-                    case nameof(AIServerType.GoogleAI): lLearnUrl = lConfig.LearnGoogleAIAPIKeyUrl; break;
-                    case nameof(AIServerType.AzureAI): lLearnUrl = lConfig.CreateAzureAPIKeyUrl; break;
-                    case nameof(AIServerType.DashScopeAI): lLearnUrl = lConfig.LearnDashScopeAIAPIKeyUrl; break;
-                    case nameof(AIServerType.BaiduAI): lLearnUrl = lConfig.LearnBaiduAIAPIKeyUrl; break;
-                    case nameof(AIServerType.ZhipuAI): lLearnUrl = lConfig.LearnZhipuAIAPIKeyUrl; break;
-                    case nameof(AIServerType.SenseNovaAI): lLearnUrl = lConfig.LearnSenseNovaAIAPIKeyUrl; break;
-                    default: lLearnUrl = lConfig.LearnLocalAIAPIKeyUrl; break;
+                    case nameof(AIServerType.OpenAI):
+                        lLearnUrl = lConfig.LearnOpenAIAPIKeyUrl;
+                        break;
+                    case nameof(AIServerType.GoogleAI):
+                        lLearnUrl = lConfig.LearnGoogleAIAPIKeyUrl;
+                        break;
+                    case nameof(AIServerType.AzureAI):
+                        lLearnUrl = lConfig.CreateAzureAPIKeyUrl;
+                        break;
+                    case nameof(AIServerType.DashScopeAI):
+                        lLearnUrl = lConfig.LearnDashScopeAIAPIKeyUrl;
+                        break;
+                    case nameof(AIServerType.BaiduAI):
+                        lLearnUrl = lConfig.LearnBaiduAIAPIKeyUrl;
+                        break;
+                    case nameof(AIServerType.ZhipuAI):
+                        lLearnUrl = lConfig.LearnZhipuAIAPIKeyUrl;
+                        break;
+                    case nameof(AIServerType.SenseNovaAI):
+                        lLearnUrl = lConfig.LearnSenseNovaAIAPIKeyUrl;
+                        break;
+                    default:
+                        lLearnUrl = lConfig.LearnLocalAIAPIKeyUrl;
+                        break;
                 }
                 string lCreateUrl = lLearnUrl == lConfig.HyperlinkUri ? string.Empty : lConfig.HyperlinkUri;
                 ServiceProviderView.InitializeText(new AIConfigurationViewModel.AIProvider(lName, lLearnUrl, lCreateUrl), true);

@@ -35,7 +35,9 @@ public partial class JalbetorAIGuideView : BaseView
         ConfigurationBody.SetBinding(VisibilityProperty, new Binding("ConfigurationBodyVisibility"));
         ConfigurationBody.Children.Add(new AIConfigurationView());
         foreach (var view in new[] { DashScopeAI, BaiduAI, ZhipuAI, SenseNovaAI })
+        {
             view.SetBinding(VisibilityProperty, new Binding("DisplayChineseAIServer"));
+        }
         BtnBack.SetBinding(System.Windows.Controls.Button.CommandProperty, new Binding("PreviousStepCommand"));
         BtnNext.SetBinding(System.Windows.Controls.Button.CommandProperty, new Binding("NextStepCommand"));
         BtnOK.SetBinding(IsEnabledProperty, new Binding("OkButtonEnable"));

@@ -38,7 +38,6 @@ public partial class ProgressView
             Lbl_MessageText.Text = ProgressArgsData.TipProgressPreparing;
 
             //操作按钮
-            BtnCancel.Content = GlobalHelperBase.CurrentLang.GetXMLText(GlobalHelperBase.CurrentWindow.ProgressCancel);
             BtnCancel.Visibility = ProgressArgsData.CanCancel ? Visibility.Visible : Visibility.Hidden;
 
             //进度条数值
