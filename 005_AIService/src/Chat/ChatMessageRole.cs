@@ -21,10 +21,14 @@ namespace AIService.Chat
 		{
 			switch (aRoleName)
 			{
-				case "system": return System;
-				case "user": return User;
-				case "assistant": return Assistant;
-				default: return null;
+				case "system":
+					return System;
+				case "user":
+					return User;
+				case "assistant":
+					return Assistant;
+				default:
+					return null;
 			}
 		}
 
