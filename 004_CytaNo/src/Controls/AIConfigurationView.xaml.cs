@@ -1,7 +1,7 @@
-using AIService;
 using CytaNo.Function;
 using CytaNo.ViewModels;
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Navigation;
 
@@ -48,36 +48,10 @@ namespace CytaNo.Controls
 
                 var lConfig = GlobalHelperBase.CurrentAIConfiguration;
                 string lName = sender as string;
-                string lLearnUrl;
-                switch (lName)
-                {
-                    case nameof(AIServerType.OpenAI):
-                        lLearnUrl = lConfig.LearnOpenAIAPIKeyUrl;
-                        break;
-                    case nameof(AIServerType.GoogleAI):
-                        lLearnUrl = lConfig.LearnGoogleAIAPIKeyUrl;
-                        break;
-                    case nameof(AIServerType.AzureAI):
-                        lLearnUrl = lConfig.CreateAzureAPIKeyUrl;
-                        break;
-                    case nameof(AIServerType.DashScopeAI):
-                        lLearnUrl = lConfig.LearnDashScopeAIAPIKeyUrl;
-                        break;
-                    case nameof(AIServerType.BaiduAI):
-                        lLearnUrl = lConfig.LearnBaiduAIAPIKeyUrl;
-                        break;
-                    case nameof(AIServerType.ZhipuAI):
-                        lLearnUrl = lConfig.LearnZhipuAIAPIKeyUrl;
-                        break;
-                    case nameof(AIServerType.SenseNovaAI):
-                        lLearnUrl = lConfig.LearnSenseNovaAIAPIKeyUrl;
-                        break;
-                    default:
-                        lLearnUrl = lConfig.LearnLocalAIAPIKeyUrl;
-                        break;
-                }
-                string lCreateUrl = lLearnUrl == lConfig.HyperlinkUri ? string.Empty : lConfig.HyperlinkUri;
-                ServiceProviderView.InitializeText(new AIConfigurationViewModel.AIProvider(lName, lLearnUrl, lCreateUrl), true);
+                // A provider without its own pages (CustomAI) gets the local model's.
+                var lProvider = lConfig.GetAIProviderList().FirstOrDefault(p => p.Name == lName)
+                    ?? new AIConfigurationViewModel.AIProvider(lName, lConfig.LearnLocalAIAPIKeyUrl);
+                ServiceProviderView.InitializeText(lProvider, true);
             }
             catch
             {

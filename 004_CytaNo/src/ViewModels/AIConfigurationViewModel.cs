@@ -1281,6 +1281,36 @@ namespace CytaNo.ViewModels
             }
         }
 
+        // Each provider with the page that explains its API key and the page that creates one.
+        public AIProvider[] GetAIProviderList()
+        {
+            return new[]
+            {
+                new AIProvider(AIServerType.OpenAI.ToString(),
+                    LearnOpenAIAPIKeyUrl,
+                    CreateOpenAIAPIKeyUrl),
+                new AIProvider(AIServerType.GoogleAI.ToString(),
+                    LearnGoogleAIAPIKeyUrl,
+                    CreateGoogleAIAPIKeyUrl),
+                new AIProvider(AIServerType.LocalAI.ToString(),
+                    LearnLocalAIAPIKeyUrl, ""),
+                new AIProvider(AIServerType.AzureAI.ToString(),
+                    CreateAzureAPIKeyUrl, ""),
+                new AIProvider(AIServerType.DashScopeAI.ToString(),
+                    LearnDashScopeAIAPIKeyUrl,
+                    CreateDashScopeAIAPIKeyUrl),
+                new AIProvider(AIServerType.BaiduAI.ToString(),
+                    LearnBaiduAIAPIKeyUrl,
+                    CreateBaiduAIAPIKeyUrl),
+                new AIProvider(AIServerType.ZhipuAI.ToString(),
+                    LearnZhipuAIAPIKeyUrl,
+                    CreateZhipuAIAPIKeyUrl),
+                new AIProvider(AIServerType.SenseNovaAI.ToString(),
+                    LearnSenseNovaAIAPIKeyUrl,
+                    CreateSenseNovaAIAPIKeyUrl)
+            };
+        }
+
         public class AIProvider
         {
             public string Name { get; set; }

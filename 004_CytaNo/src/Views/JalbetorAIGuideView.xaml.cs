@@ -79,31 +79,7 @@ public partial class JalbetorAIGuideView : BaseView
 
             var actionViewList = new[] { OpenAI, GoogleAI, LocalAI, AzureAI, DashScopeAI, BaiduAI, ZhipuAI, SenseNovaAI };
 
-            var providerList = new[]
-            {
-                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.OpenAI.ToString(),
-                    GlobalHelperBase.CurrentAIConfiguration.LearnOpenAIAPIKeyUrl,
-                    GlobalHelperBase.CurrentAIConfiguration.CreateOpenAIAPIKeyUrl),
-                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.GoogleAI.ToString(),
-                    GlobalHelperBase.CurrentAIConfiguration.LearnGoogleAIAPIKeyUrl,
-                    GlobalHelperBase.CurrentAIConfiguration.CreateGoogleAIAPIKeyUrl),
-                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.LocalAI.ToString(),
-                    GlobalHelperBase.CurrentAIConfiguration.LearnLocalAIAPIKeyUrl, ""),
-                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.AzureAI.ToString(),
-                    GlobalHelperBase.CurrentAIConfiguration.CreateAzureAPIKeyUrl, ""),
-                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.DashScopeAI.ToString(),
-                    GlobalHelperBase.CurrentAIConfiguration.LearnDashScopeAIAPIKeyUrl,
-                    GlobalHelperBase.CurrentAIConfiguration.CreateDashScopeAIAPIKeyUrl),
-                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.BaiduAI.ToString(),
-                    GlobalHelperBase.CurrentAIConfiguration.LearnBaiduAIAPIKeyUrl,
-                    GlobalHelperBase.CurrentAIConfiguration.CreateBaiduAIAPIKeyUrl),
-                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.ZhipuAI.ToString(),
-                    GlobalHelperBase.CurrentAIConfiguration.LearnZhipuAIAPIKeyUrl,
-                    GlobalHelperBase.CurrentAIConfiguration.CreateZhipuAIAPIKeyUrl),
-                new AIConfigurationViewModel.AIProvider(AIService.AIServerType.SenseNovaAI.ToString(),
-                    GlobalHelperBase.CurrentAIConfiguration.LearnSenseNovaAIAPIKeyUrl,
-                    GlobalHelperBase.CurrentAIConfiguration.CreateSenseNovaAIAPIKeyUrl)
-            };
+            var providerList = GlobalHelperBase.CurrentAIConfiguration.GetAIProviderList();
 
             for (var i = 0; i < providerList.Length; i++)
             {
