@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -133,6 +134,22 @@ namespace Tests
             File.WriteAllText(Path.Combine(target, "AIService.dll"), "old build");
             Compression.DecompressFile(zip, target);
             Assert.Equal("new build", File.ReadAllText(Path.Combine(target, "AIService.dll")));
+        }
+
+        [Fact]
+        public void GenerateFilesHashJsonListsRealNamesAndReportsFailure()
+        {
+            string folder = Directory.CreateTempSubdirectory("publish").FullName;
+            Directory.CreateDirectory(Path.Combine(folder, "sub dir"));
+            File.WriteAllText(Path.Combine(folder, "sub dir", "My File.dll"), "build");
+            var configuration = new CreateUpdateConfiguration { UpdateMethod = UpdateMethod.FileComparison, LocalFiles = folder, SkipFolderList = new(), SkipSuffixList = new() };
+
+            FileHashGenerator.GenerateFilesHashJson(configuration);
+            var file = JObject.Parse(File.ReadAllText(Path.Combine(folder, "update.json")))["files"].Single();
+            Assert.EndsWith(@"sub dir\My File.dll", (string)file["name"]);
+
+            configuration.LocalFiles = Path.Combine(folder, "missing");
+            Assert.Throws<DirectoryNotFoundException>(() => FileHashGenerator.GenerateFilesHashJson(configuration));
         }
 
         [Fact]

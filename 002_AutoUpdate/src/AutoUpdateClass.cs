@@ -196,16 +196,18 @@ namespace AutoUpdate
                         Arguments = arguments
                     };
 
-                    Process process = Process.Start(startInfo);
-                    process.WaitForExit();
+                    using (Process process = Process.Start(startInfo))
+                    {
+                        process.WaitForExit();
 
-                    if (process.ExitCode == 0)
-                    {
-                        result.UpdateNeeded = false;
-                    }
-                    else
-                    {
-                        result.UpdateNeeded = true;
+                        if (process.ExitCode == 0)
+                        {
+                            result.UpdateNeeded = false;
+                        }
+                        else
+                        {
+                            result.UpdateNeeded = true;
+                        }
                     }
                 }
                 else

@@ -62,18 +62,18 @@ namespace AutoUpdate.Function
                     {
                         var fileName = GetRelativePath(aConfiguration.LocalFiles, file);
                         // 判断要跳过的文件
-                        if (fileName.Contains(BaseConfigurationAction.UpdateName))
+                        if (string.Equals(fileName, BaseConfigurationAction.UpdateName, StringComparison.OrdinalIgnoreCase))
                         {
                             continue;
                         }
                         // 判断要跳过的目录
-                        if (aConfiguration.SkipFolderList.Any(folder => fileName.Contains(folder)))
+                        if (aConfiguration.SkipFolderList?.Any(folder => fileName.Contains(folder)) == true)
                         {
                             continue;
                         }
 
                         // 判断要跳过的文件
-                        if (aConfiguration.SkipSuffixList.Contains(Path.GetExtension(file)))
+                        if (aConfiguration.SkipSuffixList?.Contains(Path.GetExtension(file)) == true)
                         {
                             continue;
                         }
@@ -108,7 +108,11 @@ namespace AutoUpdate.Function
                 File.WriteAllText(outputPath, jsonOutput);
                 Console.WriteLine($"\n一共生成 {count} 个哈希文件列表。\n已保存到 {outputPath} 中。\n");
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"\n生成哈希文件列表失败：{ex.Message}\n");
+                throw;
+            }
         }
 
         public static string GetRelativePath(string aDirectoryPath, string aSubFullPath)
@@ -118,7 +122,7 @@ namespace AutoUpdate.Function
             Uri directoryUri = new Uri(aDirectoryPath);
             Uri subPathUri = new Uri(aSubFullPath);
             Uri relativeUri = directoryUri.MakeRelativeUri(subPathUri);
-            return relativeUri.ToString().Replace("/", "\\");
+            return Uri.UnescapeDataString(relativeUri.ToString()).Replace("/", "\\");
         }
     }
 
