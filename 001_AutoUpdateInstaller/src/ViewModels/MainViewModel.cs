@@ -176,7 +176,11 @@ namespace AutoUpdateInstaller.ViewModels
             {
                 try
                 {
-                    OfficeAppPath = process.MainModule.FileName;
+                    try
+                    {
+                        OfficeAppPath = process.MainModule.FileName;
+                    }
+                    catch { }
                     process.Kill();
                     process.WaitForExit();
                 }
@@ -250,6 +254,12 @@ namespace AutoUpdateInstaller.ViewModels
                                 Compression.DecompressFile(localFileZipPath, Path.GetDirectoryName(localFilePath));
                                 File.Delete(localFileZipPath);
                             }
+                            else
+                            {
+                                await ShowMessageAsync(HintUpdateFailure);
+                                doCancel = true;
+                                break;
+                            }
                         }
                     }
                 }
@@ -268,6 +278,7 @@ namespace AutoUpdateInstaller.ViewModels
             }
             catch (Exception ex)
             {
+                doCancel = true;
                 MessageBox.Show(ex.ToString());
             }
             await OnCloseProgress();
