@@ -80,29 +80,17 @@ namespace CytaNo.Controls
                             Style comboBoxStyle = new Style(typeof(ComboBox), GlobalHelperBase.CurrentTheme.GetGenericStyle("DataGridComboBoxStyle"));
                             comboBoxStyle.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(0, 0, columnInfo.MarginRight, 0)));
 
-                            FrameworkElementFactory stElement = new FrameworkElementFactory(typeof(Grid));
+                            FrameworkElementFactory stElement = new FrameworkElementFactory(typeof(DockPanel));
 
 
-                            FrameworkElementFactory columnDefinition1 = new FrameworkElementFactory(typeof(ColumnDefinition));
-                            if (!string.IsNullOrEmpty(columnInfo.LabelContentBindingPath))
-                            {
-                                columnDefinition1.SetValue(ColumnDefinition.WidthProperty, new GridLength(columnInfo.LabelWidth));
-                            }
-                            else
-                            {
-                                columnDefinition1.SetValue(ColumnDefinition.WidthProperty, new GridLength(0));
-                            }
-                            stElement.AppendChild(columnDefinition1);
-                            FrameworkElementFactory columnDefinition2 = new FrameworkElementFactory(typeof(ColumnDefinition));
-                            columnDefinition2.SetValue(ColumnDefinition.WidthProperty, new GridLength(1, GridUnitType.Star));
-                            stElement.AppendChild(columnDefinition2);
                             if (!string.IsNullOrEmpty(columnInfo.LabelContentBindingPath))
                             {
                                 FrameworkElementFactory labelElement = new FrameworkElementFactory(typeof(Label));
                                 labelElement.SetBinding(
                                     ContentControl.ContentProperty,
                                     new Binding(columnInfo.LabelContentBindingPath));
-                                labelElement.SetValue(Grid.ColumnProperty, 0);
+                                labelElement.SetValue(FrameworkElement.WidthProperty, columnInfo.LabelWidth);
+                                labelElement.SetValue(DockPanel.DockProperty, Dock.Left);
                                 stElement.AppendChild(labelElement);
                             }
 
@@ -115,7 +103,6 @@ namespace CytaNo.Controls
                                 Selector.SelectedIndexProperty,
                                 new Binding(columnInfo.BindingPath) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged, Mode = BindingMode.TwoWay });
                             comboBoxElement.SetValue(FrameworkElement.StyleProperty, comboBoxStyle);
-                            comboBoxElement.SetValue(Grid.ColumnProperty, 1);
                             stElement.AppendChild(comboBoxElement);
 
 

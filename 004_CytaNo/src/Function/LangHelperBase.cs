@@ -91,7 +91,7 @@ namespace CytaNo.Function
                     XmlNode xn = CurrentLangNode.SelectSingleNode("data[@name='" + aSource + "']/value");
                     if (xn != null)
                     {
-                        tgbLangTxt = ((XmlElement)xn).InnerXml;
+                        tgbLangTxt = ((XmlElement)xn).InnerText;
                     }
                 }
 
@@ -100,7 +100,7 @@ namespace CytaNo.Function
                 {
                     if (BaseLang != null)
                     {
-                        tgbLangTxt = BaseLang.GetXMLText(aSource);
+                        tgbLangTxt = BaseLang.GetXMLText(aSource, aFeatureName);
                     }
                 }
                 else

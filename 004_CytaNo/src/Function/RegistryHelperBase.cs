@@ -195,7 +195,7 @@ namespace CytaNo.Function
         /// <param name="aFilePath">文件路径</param>
         /// <param name="aList">文本列表</param>
         /// <param name="aEncoding">文本编码</param>
-        public void SaveListToFile(string aFilePath, List<string> aList, Encoding aEncoding = null)
+        public bool SaveListToFile(string aFilePath, List<string> aList, Encoding aEncoding = null)
         {
             try
             {
@@ -215,10 +215,13 @@ namespace CytaNo.Function
                 }
 
                 File.WriteAllLines(aFilePath, aList, aEncoding);
+                return true;
             }
             catch (Exception ex)
             {
             }
+
+            return false;
         }
         #endregion
 

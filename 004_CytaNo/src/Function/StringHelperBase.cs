@@ -95,10 +95,14 @@ namespace CytaNo.Function
             {
                 return new List<string>();
             }
-            return Split(aSource.Replace(aDelimiter + aDelimiter, aDelimiter), aDelimiter);
+            while (aSource.Contains(aDelimiter + aDelimiter))
+            {
+                aSource = aSource.Replace(aDelimiter + aDelimiter, aDelimiter);
+            }
+            return Split(aSource, aDelimiter);
         }
 
-        public void WriteListToFile(string aFilePath, List<string> aList, bool aCombine = true, string aCombinePath = "")
+        public bool WriteListToFile(string aFilePath, List<string> aList, bool aCombine = true, string aCombinePath = "")
         {
             try
             {
@@ -108,9 +112,11 @@ namespace CytaNo.Function
                 }
 
                 File.WriteAllLines(aFilePath, aList);
+                aList.Clear();
+                return true;
             }
             catch { }
-            aList.Clear();
+            return false;
         }
 
         public string TrimInvisibleChars(string aSource) 
@@ -128,7 +134,7 @@ namespace CytaNo.Function
             string str = "";
             try
             {
-                if (!string.IsNullOrEmpty(aSource) && aSource.Contains(aFind1))
+                if (!string.IsNullOrEmpty(aSource) && aSource.IndexOf(aFind1, aIndex) >= 0)
                 {
                     int length = aFind1.Replace("\"", "-").Replace("\\", "-").Length;
                     int startIndex = aSource.IndexOf(aFind1, aIndex) + length;
@@ -150,7 +156,7 @@ namespace CytaNo.Function
             Clipboard.SetDataObject(aText);
         }
 
-        public void TransformXml(string inputFilePath, string outputFilePath)
+        public bool TransformXml(string inputFilePath, string outputFilePath)
         {
             try
             {
@@ -174,8 +180,10 @@ namespace CytaNo.Function
                 }
 
                 document.Save(outputFilePath);
+                return true;
             }
             catch { }
+            return false;
         }
 
         public string GetSpecialFolderDir(Environment.SpecialFolder aFolder = Environment.SpecialFolder.LocalApplicationData)

@@ -347,7 +347,10 @@ namespace CytaNo.Function
                         var lRichValue = GlobalHelperBase.CurrentRegistry.ReadValueFromRegistry(aRegConfigPath, lRichTextBox.Name + GlobalHelperBase.CurrentRegistry.RegistryValueKey, GlobalHelperBase.CurrentRegistry.DefaultString);
                         //使用 FlowDocument 的内容直接替代 RichTextBox 中的当前内容，这种方法在不重建对象的情况下维护 XAML 绑定
                         lRichTextBox.Document.Blocks.Clear(); // 移除所有现有的块
-                        lRichTextBox.Document.Blocks.Add(new Paragraph(new Run(lRichValue)));
+                        foreach (string lLine in GlobalHelperBase.CurrentString.Split(lRichValue, GlobalHelperBase.CurrentString.NewLineBreak))
+                        {
+                            lRichTextBox.Document.Blocks.Add(new Paragraph(new Run(lLine)));
+                        }
                     }
                     else if (lControl is ComboBox)
                     {
@@ -418,7 +421,7 @@ namespace CytaNo.Function
                         {
                             MetroTabControl lTabControl = lControl as MetroTabControl;
                             List<bool> lConfigList = new List<bool>();
-                            foreach (MetroTabItem item in lTabControl.Items)
+                            foreach (TabItem item in lTabControl.Items)
                             {
                                 lConfigList.Add(item.Visibility == Visibility.Visible);
                             }
@@ -447,6 +450,10 @@ namespace CytaNo.Function
                     {
                         var lRichTextBox = (RichTextBox)lControl;
                         string lRichTextBoxContents = new TextRange(lRichTextBox.Document.ContentStart, lRichTextBox.Document.ContentEnd).Text;
+                        if (lRichTextBoxContents.EndsWith(GlobalHelperBase.CurrentString.NewLineBreak))
+                        {
+                            lRichTextBoxContents = lRichTextBoxContents.Substring(0, lRichTextBoxContents.Length - GlobalHelperBase.CurrentString.NewLineBreak.Length);
+                        }
                         GlobalHelperBase.CurrentRegistry.WriteValueToRegistry(aRegConfigPath, lRichTextBox.Name + GlobalHelperBase.CurrentRegistry.RegistryValueKey, lRichTextBoxContents);
                     }
                     else if (lControl is ComboBox)

@@ -234,6 +234,13 @@ namespace CytaNo.ViewModels
             // Delete old list items
             if (ItemList.Count > 0)
             {
+                foreach (T item in ItemList)
+                {
+                    if (item is ObservableObject itemObservableObject)
+                    {
+                        itemObservableObject.PropertyChanged -= ItemOnPropertyChanged;
+                    }
+                }
                 ItemList.Clear();
             }
 

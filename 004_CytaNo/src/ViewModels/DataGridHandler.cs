@@ -76,6 +76,10 @@ namespace CytaNo.ViewModels
                             {
                                 targetCollection.Move(sourceIndex, targetIndex);
                             }
+                            if (sourceIndex > targetIndex)
+                            {
+                                targetIndex++;
+                            }
 
                         }
 
