@@ -206,7 +206,7 @@ namespace ZenveRo.Models
 
 		/// <summary>
 		/// Example: ticking an account with three messages sets each message to true while the flag
-		/// is off, so none of them pushes back up.
+		/// is off, so none of them pushes back up. Null (partly ticked) leaves the messages as they are.
 		/// </summary>
 		private void UpdateChildrenCheckedState()
 		{
@@ -215,6 +215,10 @@ namespace ZenveRo.Models
 				return;
 			}
 			if (IsMailItemType)
+			{
+				return;
+			}
+			if (IsChecked == null)
 			{
 				return;
 			}

@@ -235,7 +235,7 @@ namespace ZenveRo.ViewModels
         {
             try
             {
-                GlobalHelper.CurrentKnowledge.UploadDirectoryTxtFiles(@"C:\Users\user\Desktop\Work Collection\JalbetorAISuite\ZenveRo\bin\Debug\Single");
+                QuestionValue = string.Empty;
             }
             catch
             {
@@ -406,8 +406,13 @@ namespace ZenveRo.ViewModels
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                message = ex.Message;
+                if (aLastMessage != null)
+                {
+                    aLastMessage.Content = message;
+                }
             }
             finally
             {

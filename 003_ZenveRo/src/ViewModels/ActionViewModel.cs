@@ -233,11 +233,15 @@ namespace ZenveRo.ViewModels
                     {
                         Index = i,
                         Role = aRoleList[i],
-                        Command = aCmdList[i],
+                        Command = string.Format(aCmdList[i], GlobalHelper.CurrentLang.CurrentLanguageInfo.NativeTitle),
                         LanguageIndex = 0,
                     };
                     ActionList.Add(aiAction);
                 }
+            }
+            if (ActionIndex >= ActionList.Count)
+            {
+                ActionIndex = 0;
             }
         }
 

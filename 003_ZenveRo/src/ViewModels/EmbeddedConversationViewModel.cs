@@ -32,8 +32,8 @@ namespace ZenveRo.ViewModels
         public static bool IsDeleteConversation;
 
         /// <summary>
-        /// Stays null when DBName is null or empty; every item then starts out deleted and the
-        /// delete command does nothing.
+        /// Stays null when DBName is null or empty or the store can't be opened; every item then
+        /// starts out deleted and the delete command does nothing.
         /// </summary>
         private BaseVectorData VectorData;
 
@@ -65,7 +65,12 @@ namespace ZenveRo.ViewModels
 
                 if (!string.IsNullOrEmpty(DBName))
                 {
-                    VectorData = new SQLiteVectorData(DBName, 0.5);
+                    try
+                    {
+                        VectorData = new SQLiteVectorData(DBName, 0.5);
+                    }
+                    catch
+                    { }
                 }
 
                 // Comparing with != true treats both a null store and a false lookup as deleted.

@@ -136,9 +136,9 @@ namespace ZenveRo.ViewModels
                     var itemList = this.AccountMailItemList[uploadAccount.SmtpAddress];
                     UploadMailModel.AllowChecked = false;
                     var lCancelled = false;
-                    try {
-                        foreach (var uploadMailItem in uploadAccount.Children)
-                        {
+                    foreach (var uploadMailItem in uploadAccount.Children)
+                    {
+                        try {
                             if (await OnUpdateProgressAsync())
                             {
                                 lCancelled = true;
@@ -158,8 +158,8 @@ namespace ZenveRo.ViewModels
                                     break;
                                 }
                             }
-                        }
-                    } catch { }
+                        } catch { }
+                    }
                     if (lCancelled)
                     {
                         break;

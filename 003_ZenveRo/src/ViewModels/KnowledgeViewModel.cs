@@ -740,6 +740,7 @@ namespace ZenveRo.ViewModels
                 CancelSource = new CancellationTokenSource();
 
                 ProcessedPrompts.Clear();
+                int unreadCount = 0;
 
                 // 遍历所有文件
                 foreach (var filePath in txtFiles)
@@ -765,6 +766,7 @@ namespace ZenveRo.ViewModels
                     }
                     catch
                     {
+                        unreadCount++;
                     }
                 }
 
@@ -774,7 +776,7 @@ namespace ZenveRo.ViewModels
 
                 if (!CancelSource.Token.IsCancellationRequested)
                 {
-                    await GlobalHelper.CurrentDialog.ShowMessageText("文本文件全部上传成功");
+                    await GlobalHelper.CurrentDialog.ShowMessageText(unreadCount == 0 ? "文本文件全部上传成功" : $"有{unreadCount}个文本文件无法读取，未上传");
                 }
 
                 return;
