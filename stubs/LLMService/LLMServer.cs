@@ -1,6 +1,7 @@
-// Stand-in for the LLM providers' servers (OpenAI, Azure OpenAI, Ollama, DashScope, Baidu, Zhipu, SenseNova, Google):
-// an HttpListener on 127.0.0.1 that tells providers apart by path and headers and answers in each one's wire shapes.
-// Replies are computed from the request; a key (or token issuer) equal to BadKey gets the provider's bad-key error.
+// Stand-in for the LLM providers' servers (OpenAI, Azure OpenAI, Ollama, DashScope, Baidu, Zhipu, SenseNova, Google,
+// and the custom server's login): an HttpListener on 127.0.0.1 that tells providers apart by path and headers and answers
+// in each one's wire shapes. Replies are computed from the request; a key (or token issuer) equal to BadKey gets the
+// provider's bad-key error, and a Google chat whose text holds Unsafe gets a candidate blocked for safety.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,14 +18,15 @@ namespace LLMService;
 
 public sealed class LLMServer : IDisposable
 {
-    public const string BadKey = "bad-key";
-    enum P { OpenAI, Azure, Ollama, DashScope, Baidu, Zhipu, SenseNova, Google }
+    public const string BadKey = "bad-key", Unsafe = "unsafe-text";
+    enum P { OpenAI, Azure, Ollama, DashScope, Baidu, Zhipu, SenseNova, Google, Custom }
     static readonly (Regex Re, P P)[] Routes =
     {
         (new(@"^/openai/deployments/(?<m>[^/]+)/(?<k>.+)$"), P.Azure),
         (new(@"^/api/v1/services/(?<k>aigc/text-generation/generation|embeddings/text-embedding/text-embedding)$"), P.DashScope),
         (new(@"^/rpc/2\.0/ai_custom/v1/wenxinworkshop/(?<k>chat|embeddings)/(?<m>[^/]+)$"), P.Baidu),
         (new(@"^/oauth/2\.0/(?<k>token)$"), P.Baidu),
+        (new(@"^/api/(?<k>login)$"), P.Custom),
         (new(@"^/api/paas/v4/(?<k>.+)$"), P.Zhipu),
         (new(@"^/v1/llm/(?<k>.+)$"), P.SenseNova),
         (new(@"^/v1beta/models/(?<m>[^/:]+):(?<k>\w+)$"), P.Google),
@@ -84,7 +86,7 @@ public sealed class LLMServer : IDisposable
         {
             "chat/completions" or "aigc/text-generation/generation" or "chat" or "chat-completions" or "generateContent" or "streamGenerateContent" => "chat",
             "embeddings" or "embeddings/text-embedding/text-embedding" or "batchEmbedContents" => "embed",
-            "models" or "images/generations" or "audio/speech" or "audio/transcriptions" or "audio/translations" or "token" => rawKind,
+            "models" or "images/generations" or "audio/speech" or "audio/transcriptions" or "audio/translations" or "token" or "login" => rawKind,
             _ => null,
         };
         if (kind == null) { await Fail(res, p, 404, "not_found", "Unknown endpoint " + path); return; }
@@ -92,6 +94,7 @@ public sealed class LLMServer : IDisposable
         await req.InputStream.CopyToAsync(ms);
         var raw = ms.ToArray();
         if (kind == "token") { await BaiduToken(res, Encoding.UTF8.GetString(raw)); return; }
+        if (kind == "login") { await CustomLogin(res, raw); return; }
 
         string key = p switch
         {
@@ -155,6 +158,12 @@ public sealed class LLMServer : IDisposable
             _ => Obj(("id", "chatcmpl-" + i), ("object", delta ? "chat.completion.chunk" : "chat.completion"), ("created", Now), ("model", model),
                 ("choices", Arr(Obj(("index", 0), (delta ? "delta" : "message", text == null ? Obj() : i == 0 || !delta ? Obj(("role", "assistant"), ("content", text)) : Obj(("content", text))), ("finish_reason", last ? "stop" : null))))),
         };
+        if (p == P.Google && msgs.Any(m => m.Text.Contains(Unsafe)))
+        {
+            var blocked = Obj(("candidates", Arr(Obj(("finishReason", "SAFETY"), ("index", 0), ("safetyRatings", Arr(Obj(("category", "HARM_CATEGORY_DANGEROUS_CONTENT"), ("probability", "HIGH"))))))));
+            if (stream) { res.ContentType = "application/json"; await Write(res, "[" + blocked.ToJsonString() + "]"); } else await Send(res, 200, blocked);
+            return;
+        }
         if (!stream) { await Send(res, 200, Answer(reply, false, true, 0)); return; }
 
         var pieces = Regex.Matches(reply, @"\S+\s*|\s+").Select(m => m.Value).ToList();
@@ -328,6 +337,20 @@ public sealed class LLMServer : IDisposable
             await Send(res, 401, Obj(("error_description", "Client authentication failed"), ("error", "invalid_client")));
         else
             await Send(res, 200, Obj(("access_token", $"24.{Hash(id + ":" + secret):x8}"), ("expires_in", 2592000)));
+    }
+
+    /// <summary>The custom server's login: a bearer token derived from the user and password, valid for an hour.</summary>
+    async Task CustomLogin(HttpListenerResponse res, byte[] raw)
+    {
+        JsonNode login;
+        try { login = JsonNode.Parse(raw); } catch (JsonException) { login = null; }
+        string user = (string)login?["username"], password = (string)login?["password"];
+        if (string.IsNullOrEmpty(user))
+            await Send(res, 401, Obj(("message", "User not found")));
+        else if (string.IsNullOrEmpty(password) || password == BadKey)
+            await Send(res, 401, Obj(("message", "Invalid password")));
+        else
+            await Send(res, 200, Obj(("token", $"ct.{Hash(user + ":" + password):x8}"), ("expires", DateTime.UtcNow.AddHours(1).ToString("o"))));
     }
 
     /// <summary>The error body each provider sends; Baidu answers HTTP 200 with error_code.</summary>
