@@ -12,9 +12,12 @@ using System.Threading.Tasks;
 using AIService;
 using AIService.Action;
 using AIService.Chat;
+using AIService.Embedding;
+using AIService.Images;
 using AIService.Models;
 using AIService.Service;
 using LLMService;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -52,6 +55,7 @@ public class AIServiceTests : IClassFixture<LLMServiceFixture>
     {
         ["OpenAI"] = Model.ChatGPT_Turbo, ["AzureAI"] = "chat-deployment", ["DashScopeAI"] = Model.Qwen_Max, ["BaiduAI"] = Model.Ernie35_Preview,
         ["ZhipuAI"] = Model.Glm4, ["SenseNovaAI"] = Model.SenseChat_5, ["GoogleAI"] = Model.Google_Gemini15, ["LocalAI"] = Model.Local_llama3,
+        ["CustomAI"] = Model.ChatGPT_Turbo,
     };
 
     /// <summary>
@@ -63,6 +67,8 @@ public class AIServiceTests : IClassFixture<LLMServiceFixture>
         var config = new JObject { ["service_name"] = aService, ["api_key"] = aService == "LocalAI" ? fx.Server.BaseUrl : aKey, ["model_name"] = aModel ?? ChatModels[aService] };
         if (aService is "BaiduAI" or "SenseNovaAI")
             config["secret_key"] = Secret;
+        if (aService == "CustomAI")
+            config["login"] = new JObject { ["username"] = "user", ["password"] = aKey };
         if (aService == "AzureAI")
         {
             config["model_embedding"] = "embedding-deployment";
@@ -82,13 +88,19 @@ public class AIServiceTests : IClassFixture<LLMServiceFixture>
 
         var fun = new AIActionFun(preset);
         var ai = fun.ServiceAIAPI;
-        ai.APIUrlFormat = Regex.Replace(ai.APIUrlFormat, "^https://[^/]+", fx.Server.BaseUrl);
+        ai.APIUrlFormat = Regex.Replace(ai.APIUrlFormat, "^https?://[^/]+", fx.Server.BaseUrl);
         if (ai.Embeddings.EmbeddingUrlFormat != null)
             ai.Embeddings.EmbeddingUrlFormat = Regex.Replace(ai.Embeddings.EmbeddingUrlFormat, "^https://[^/]+", fx.Server.BaseUrl);
         // Baidu's token host is a literal in its code, so the key itself is put in its token cache as the access token.
         if (ai is BaiduAI)
             typeof(BaiduAI).GetField("AuthToken", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, new BaiduAI.AccessTokenResponse { AccessToken = aKey, ExpiresIn = 2592000, Auth = ai.Auth });
+        // The custom server's login URL is fixed in its code; its token cache holds a token the server has since revoked.
+        if (ai is CustomAI)
+        {
+            typeof(CustomAI).GetField("LoginUrl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ai, fx.Server.BaseUrl + "/api/login");
+            typeof(CustomAI).GetField("AuthToken", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new TokenResponse { Token = LLMServer.BadKey, Expires = DateTime.UtcNow.AddHours(1) });
+        }
         return fun;
     }
 
@@ -100,7 +112,7 @@ public class AIServiceTests : IClassFixture<LLMServiceFixture>
     public static TheoryData<string, bool> ChatProviders => new()
     {
         { "OpenAI", false }, { "AzureAI", false }, { "DashScopeAI", false }, { "BaiduAI", true },
-        { "SenseNovaAI", false }, { "GoogleAI", true }, { "LocalAI", false },
+        { "SenseNovaAI", false }, { "GoogleAI", true }, { "LocalAI", false }, { "CustomAI", false },
     };
 
     [Theory]
@@ -130,6 +142,15 @@ public class AIServiceTests : IClassFixture<LLMServiceFixture>
         Assert.Equal("", result.ErrorCode);
         Assert.True(chunks.Count > 1);
         Assert.Equal(Reply(aMergesSystemIntoUser, "Hello there"), string.Concat(chunks));
+    }
+
+    [Fact]
+    public async Task GoogleAI_BlockedCandidateComesBackAsAChoiceWithoutText()
+    {
+        var chat = await Fun("GoogleAI").GetConversation(LLMServer.Unsafe, null);
+
+        Assert.Null(await chat.GetResponseFromChatbotAsync());
+        Assert.Null(Assert.Single(chat.MostRecentApiResult.Choices).Message.Content);
     }
 
     [Fact]
@@ -183,6 +204,18 @@ public class AIServiceTests : IClassFixture<LLMServiceFixture>
     }
 
     [Fact]
+    public void KnowledgeStore_OpensUnderAPlainFileName()
+    {
+        string plain = $"plain-{Guid.NewGuid():N}.db";
+        try
+        {
+            Assert.True(new SQLiteVectorData(plain).AddSingleRow("Hi", "Hello", new float[] { 1 }));
+            Assert.True(File.Exists(plain));
+        }
+        finally { File.Delete(plain); }
+    }
+
+    [Fact]
     public async Task KnowledgeRow_WithABadKeyReportsTheErrorCode()
     {
         var result = await Fun("OpenAI", LLMServer.BadKey, aDB: "refused.db").AddKnowledgeRow("{\"prompt\":\"Hi\",\"completion\":\"Hello\"}");
@@ -214,6 +247,19 @@ public class AIServiceTests : IClassFixture<LLMServiceFixture>
     }
 
     [Fact]
+    public async Task Chat_KeepsTheAnswerOfAPairFoundAfterOneWithoutAnswer()
+    {
+        var fun = Fun("OpenAI", aDB: "partial.db");
+        await fun.AddKnowledgeRow("{\"prompt\":\"How can I reset my password?\",\"completion\":\"\"}");
+        await fun.AddKnowledgeRow("{\"prompt\":\"How do I reset my password?\",\"completion\":\"Open Settings and choose Reset.\"}");
+
+        var chat = await fun.GetConversation("how can I reset my password", null);
+
+        Assert.Equal(new[] { Role, "Question: How do I reset my password?\n\nAnswer: Open Settings and choose Reset.", "Question: How can I reset my password?", Command + "\r\nhow can I reset my password" },
+            chat.Messages.Select(m => m.Content));
+    }
+
+    [Fact]
     public async Task History_IsCappedAtItsCountAndPutBeforeTheInputNewestLast()
     {
         var history = Enumerable.Range(1, 6).Select(i => new ChatMessage(i % 2 == 1 ? ChatMessageRole.User : ChatMessageRole.Assistant, "m" + i)).ToList();
@@ -230,6 +276,11 @@ public class AIServiceTests : IClassFixture<LLMServiceFixture>
 
         Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
         Assert.Equal(1024, (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19]);
+
+        // The request's size, quality and format read back from its JSON as written.
+        var request = new ImageGenerationRequest("a red fox", Model.DALLE3);
+        JsonConvert.PopulateObject(JsonConvert.SerializeObject(new ImageGenerationRequest("a red fox", Model.DALLE3, ImageSize._1024, ImageQuality.HighDefinition, ImageResponseFormat.B64_json)), request);
+        Assert.Equal(new[] { "1024x1024", "hd", "b64_json" }, new[] { request.Size.ToString(), request.Quality.ToString(), request.ResponseFormat.ToString() });
     }
 
     [Fact]

@@ -123,7 +123,7 @@ namespace AIService.Action
                 }
 
                 // set log path
-                ServiceAIAPI.SetLogPath(Configuration.LogPath);
+                ServiceAIAPI?.SetLogPath(Configuration.LogPath);
 
                 string embeddingDBName = Configuration.EmbeddingDBName;
                 if (!string.IsNullOrEmpty(embeddingDBName))
@@ -361,23 +361,24 @@ namespace AIService.Action
                         for (int i = 0; i < searchEmbedding.Count; i++)
                         {
                             SearchResult result = searchEmbedding[i];
+                            string resultPrompt = embeddingPrompt;
 
                             // if Completion is empty, remove second part prompt
                             if (string.IsNullOrEmpty(result.Completion))
                             {
                                 // Expects embedding_prompt to hold two blocks separated by a blank
                                 // line, with {1} in the second; e.g. "Q: {0}\n\nA: {1}" becomes
-                                // "Q: {0}". With any other number of blocks the template is kept
-                                // as it is.
+                                // "Q: {0}" for this result only. With any other number of blocks
+                                // the template is kept as it is.
                                 string[] parts = embeddingPrompt.Replace("\r\n", "\n").Split(new string[] { "\n\n" }, System.StringSplitOptions.None);
                                 if (parts.Length == 2)
                                 {
-                                    embeddingPrompt = parts[0];
+                                    resultPrompt = parts[0];
                                 }
                             }
 
                             // build prompt
-                            string prompt = string.Format(embeddingPrompt, result.Prompt, result.Completion);
+                            string prompt = string.Format(resultPrompt, result.Prompt, result.Completion);
 
                             // add token check
                             if (tokenLimit != 0 && chat.RequestToken + GetTokenCount(prompt, (string)chat.Model) > tokenLimit)

@@ -26,9 +26,10 @@ namespace AIService.Embedding
 		/// <param name="aSimilarityThreshold">相似度阈值</param>
 		public SQLiteVectorData(string aDatabasePath, double aSimilarityThreshold = 0.5) : base(aDatabasePath, aSimilarityThreshold)
 		{
-			// The folder must exist before SQLite can create the database file inside it.
+			// The folder must exist before SQLite can create the database file inside it; a plain
+			// file name has no folder part and stays in the current folder.
 			string directoryPath = Path.GetDirectoryName(aDatabasePath);
-			if (!Directory.Exists(directoryPath))
+			if (!string.IsNullOrEmpty(directoryPath) && !Directory.Exists(directoryPath))
 			{
 				Directory.CreateDirectory(directoryPath);
 			}

@@ -67,7 +67,7 @@ namespace AIService.Images
 		{
 			public override ImageQuality ReadJson(JsonReader aReader, Type aObjectType, ImageQuality aExistingValue, bool aHasExistingValue, JsonSerializer aSerializer)
 			{
-				return new ImageQuality(aReader.ReadAsString());
+				return new ImageQuality((string)aReader.Value);
 			}
 
 			public override void WriteJson(JsonWriter aWriter, ImageQuality aValue, JsonSerializer aSerializer)

@@ -66,7 +66,7 @@ namespace AIService.Images
 		{
 			public override ImageResponseFormat ReadJson(JsonReader aReader, Type aObjectType, ImageResponseFormat aExistingValue, bool aHasExistingValue, JsonSerializer aSerializer)
 			{
-				return new ImageResponseFormat(aReader.ReadAsString());
+				return new ImageResponseFormat((string)aReader.Value);
 			}
 
 			public override void WriteJson(JsonWriter aWriter, ImageResponseFormat aValue, JsonSerializer aSerializer)

@@ -33,7 +33,7 @@ namespace AIService.Images
 		{
 			public override ImageSize ReadJson(JsonReader aReader, Type aObjectType, ImageSize aExistingValue, bool aHasExistingValue, JsonSerializer aSerializer)
 			{
-				return new ImageSize(aReader.ReadAsString());
+				return new ImageSize((string)aReader.Value);
 			}
 
 			public override void WriteJson(JsonWriter aWriter, ImageSize aValue, JsonSerializer aSerializer)

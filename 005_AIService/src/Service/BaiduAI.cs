@@ -88,7 +88,9 @@ namespace AIService.Service
         }
         public override void ClearAuthToken()
         {
+            GetAccessTokenLock.Wait();
             AuthToken = null;
+            GetAccessTokenLock.Release();
         }
         public override void ConvertPostData(ref string aJsonContent, ref string aContentType, object aPostData)
         {
@@ -174,13 +176,12 @@ namespace AIService.Service
                 {
                     await GetAccessTokenAsync(auth);
                 }
+                return AuthToken.AccessToken;
             }
             finally
             {
                 GetAccessTokenLock.Release();
             }
-
-            return AuthToken.AccessToken;
         }
         private async Task GetAccessTokenAsync(APIAuthentication auth)
         {

@@ -71,13 +71,12 @@ namespace AIService.Service
                 {
                     await LoginAsync(aClient);
                 }
+                return AuthToken.Token;
             }
             finally
             {
                 LoginLock.Release();
             }
-
-            return AuthToken.Token;
         }
         private async Task LoginAsync(HttpClient aClient)
         {
@@ -95,11 +94,20 @@ namespace AIService.Service
         public override async Task<HttpResponseMessage> SendRequest(HttpClient aClient, HttpRequestMessage aRequestMessage, bool aStreaming)
         {
             {
+                byte[] content = aRequestMessage.Content == null ? null : await aRequestMessage.Content.ReadAsByteArrayAsync();
+                var contentType = aRequestMessage.Content?.Headers.ContentType;
                 aRequestMessage.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", await GetTokenAsync(aClient));
                 HttpResponseMessage response = await aClient.SendAsync(aRequestMessage, aStreaming ? HttpCompletionOption.ResponseHeadersRead : HttpCompletionOption.ResponseContentRead).ConfigureAwait(false);
                 if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
+                    response.Dispose();
+                    await LoginLock.WaitAsync();
                     AuthToken = null;
+                    LoginLock.Release();
+                    // A sent message cannot be sent again, so the retry is a new one with the same body.
+                    aRequestMessage = new HttpRequestMessage(aRequestMessage.Method, aRequestMessage.RequestUri) { Content = content == null ? null : new ByteArrayContent(content) };
+                    if (content != null)
+                        aRequestMessage.Content.Headers.ContentType = contentType;
                     aRequestMessage.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", await GetTokenAsync(aClient));
                     response = await aClient.SendAsync(aRequestMessage, aStreaming ? HttpCompletionOption.ResponseHeadersRead : HttpCompletionOption.ResponseContentRead).ConfigureAwait(false);
                 }

@@ -167,11 +167,11 @@ namespace AIService.Service
                                 ["message"] = new JObject()
                                 {
                                     ["role"] = ChatMessageRole.Assistant.ToString().ToLower(),
-                                    ["content"] = message["content"]["parts"][0]["text"]
+                                    ["content"] = message["content"]?["parts"]?[0]?["text"]
                                 },
                                 ["logprobs"] = null,
-                                ["finish_reason"] = message["finishReason"].ToString().ToLower()
-                            }; //Gemini only have text. It did not have function call yet.
+                                ["finish_reason"] = message["finishReason"]?.ToString().ToLower()
+                            }; //Gemini only have text. It did not have function call yet. A blocked candidate has no content.
                             jsonMessages.Add(jsonMessage);
                         }
 
@@ -208,7 +208,8 @@ namespace AIService.Service
             {
                 if (aPostData is ChatRequest)
                 {
-                    JObject jsonObjectToken = (JObject)JArray.Parse(aJsonContent)[0];
+                    JToken jsonError = JToken.Parse(aJsonContent);
+                    JObject jsonObjectToken = (JObject)(jsonError is JArray ? jsonError[0] : jsonError);
                     try
                     {
                         ReplaceJsonKey((JObject)jsonObjectToken["error"], "message", "code");

@@ -112,7 +112,9 @@ public class SenseNovaAI : BaseAI
   /// Dropping the static token forces the next GetTokenAsync call to sign a new one.
   /// </summary>
   public override void ClearAuthToken()
-  { AuthToken = null;
+  { LoginLock.Wait();
+    AuthToken = null;
+    LoginLock.Release();
   }
     
   /// <summary>
