@@ -149,7 +149,7 @@ namespace ZenveRo.Controls {
         private Point GetControlScreenPosition(UIElement aControl) {
             try {
                 Point screenPosition = aControl.TranslatePoint(new Point(0, 0), null);  // Get position relative to the top-level window
-                return aControl.PointToScreen(screenPosition); // Convert to screen coordinates
+                return PresentationSource.FromVisual(aControl).RootVisual.PointToScreen(screenPosition); // Convert to screen coordinates
             }
             catch {
             }

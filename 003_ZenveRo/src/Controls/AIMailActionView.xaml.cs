@@ -68,7 +68,10 @@ namespace ZenveRo.Controls
 
             base.Release();
 
-            AIMailActionTaskPane.Visible = false;
+            if (AIMailActionTaskPane != null)
+            {
+                AIMailActionTaskPane.Visible = false;
+            }
         }
 
         public void UpdateControlText(bool aOnlyUpdateSetting)
@@ -329,9 +332,11 @@ namespace ZenveRo.Controls
                     sw.WriteLine("exit");
                 }
 
+                Task<string> lErrorTask = p.StandardError.ReadToEndAsync();
+
                 string sr = p.StandardOutput.ReadToEnd();
 
-                string error = p.StandardError.ReadToEnd();
+                string error = lErrorTask.Result;
 
                 p.WaitForExit();
 
@@ -351,7 +356,7 @@ namespace ZenveRo.Controls
             {
                 System.Windows.Point controlPos = aControl.TranslatePoint(new System.Windows.Point(0, 0), null);
 
-                return aControl.PointToScreen(controlPos);
+                return PresentationSource.FromVisual(aControl).RootVisual.PointToScreen(controlPos);
             }
             catch
             {

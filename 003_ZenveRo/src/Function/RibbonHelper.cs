@@ -225,7 +225,10 @@ namespace ZenveRo.Function
                 }
 
             }
-            catch { return; }
+            catch (Exception ex)
+            {
+                await GlobalHelper.CurrentDialog.ShowMessageText(ex.Message);
+            }
             finally
             {
                 FeatureRun = false;

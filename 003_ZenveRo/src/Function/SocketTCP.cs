@@ -127,12 +127,14 @@ namespace ZenveRo.Function
                             Arguments = "",
                             WindowStyle = ProcessWindowStyle.Hidden
                         };
-                        Process lProcessPython = Process.Start(info);
-                        if (lProcessPython == null || (lProcessPython.HasExited == true && lProcessPython.ExitCode != 0))
+                        using (Process lProcessPython = Process.Start(info))
                         {
-                            //重新下载Python程序
-                            NeedDownPythonApp = true;
-                            break;
+                            if (lProcessPython == null || (lProcessPython.HasExited == true && lProcessPython.ExitCode != 0))
+                            {
+                                //重新下载Python程序
+                                NeedDownPythonApp = true;
+                                break;
+                            }
                         }
                         OpenPython = true;
                     }
@@ -187,11 +189,16 @@ namespace ZenveRo.Function
 
                 //获得消息的长度
                 byte[] lMessageLengthBuffer = new byte[4];
-                int i = lNetworkStream.Read(lMessageLengthBuffer, 0, lMessageLengthBuffer.Length);
-                // Return null if client is disconnected
-                if (i == 0)
+                int i = 0;
+                while (i < lMessageLengthBuffer.Length)
                 {
-                    return null;
+                    int lRead = lNetworkStream.Read(lMessageLengthBuffer, i, lMessageLengthBuffer.Length - i);
+                    // Return null if client is disconnected
+                    if (lRead == 0)
+                    {
+                        return null;
+                    }
+                    i += lRead;
                 }
                 if (BitConverter.IsLittleEndian)
                 {
