@@ -95,7 +95,9 @@ namespace CytaNo
 
         public void ActionChatStream(string aConversationJSON, string aCurrentMessage, IActionStreamHandler handler)
         {            
-            ActionChatStreamAsync(aConversationJSON, aCurrentMessage, handler);
+            ActionChatStreamAsync(aConversationJSON, aCurrentMessage, handler).ContinueWith(t =>
+                handler.HandleResult(JsonConvert.SerializeObject(new ActionChatResponse("", t.Exception.GetBaseException().Message))),
+                TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public static async Task ActionChatStreamAsync(string aConversationJSON, string aCurrentMessage, IActionStreamHandler handler)

@@ -86,7 +86,7 @@ namespace CytaNo.Function
             {
                 try
                 {
-                    return GetThemeBrush("MahApps.Brushes.ThemeBackground");
+                    return GetThemeBrush("MahApps.Brushes.ThemeBackground") ?? Brushes.White;
                 }
                 catch { }
                 return Brushes.White;
@@ -98,7 +98,7 @@ namespace CytaNo.Function
             {
                 try
                 {
-                    return GetThemeBrush("MahApps.Brushes.ThemeForeground");
+                    return GetThemeBrush("MahApps.Brushes.ThemeForeground") ?? Brushes.Black;
                 }
                 catch { }
                 return Brushes.Black;
@@ -110,7 +110,7 @@ namespace CytaNo.Function
             {
                 try
                 {
-                    return GetThemeBrush("MahApps.Brushes.Accent");
+                    return GetThemeBrush("MahApps.Brushes.Accent") ?? Brushes.DarkGreen;
                 }
                 catch { }
                 return Brushes.DarkGreen;
@@ -122,7 +122,7 @@ namespace CytaNo.Function
             {
                 try
                 {
-                    return IsOfficeDarkTheme() ? GetThemeBrush("MahApps.Brushes.Accent") : GetThemeBrush("MahApps.Brushes.Accent4");
+                    return (IsOfficeDarkTheme() ? GetThemeBrush("MahApps.Brushes.Accent") : GetThemeBrush("MahApps.Brushes.Accent4")) ?? Brushes.OrangeRed;
                 }
                 catch { }
                 return Brushes.OrangeRed;
@@ -331,7 +331,7 @@ namespace CytaNo.Function
         {
             try
             {
-                System.Drawing.Bitmap bitmap = aIcon.ToBitmap();
+                using (System.Drawing.Bitmap bitmap = aIcon.ToBitmap())
                 using (MemoryStream memory = new MemoryStream())
                 {
                     bitmap.Save(memory, System.Drawing.Imaging.ImageFormat.Png);

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -9,17 +10,19 @@ namespace CytaNo.Function
 
         public static void STAThreadRunn(Action action)
         {
+            ExceptionDispatchInfo lError = null;
             var thread = new System.Threading.Thread(() =>
             {
                 try
                 {
                     action();
                 }
-                catch { }
+                catch (Exception ex) { lError = ExceptionDispatchInfo.Capture(ex); }
             });
             thread.SetApartmentState(System.Threading.ApartmentState.STA);
             thread.Start();
             thread.Join();
+            lError?.Throw();
         }
 
         public static Task RunOnUIThreadAsync(Action action)
@@ -32,7 +35,7 @@ namespace CytaNo.Function
                     action();  // 执行操作
                     tcs.SetResult(true);  // 设置任务结果为成功
                 }
-                catch { }
+                catch (Exception ex) { tcs.SetException(ex); }
             }, null);
 
             return tcs.Task;  // 返回任务
@@ -47,7 +50,7 @@ namespace CytaNo.Function
                     var result = func();  // 执行操作
                     tcs.SetResult(result);  // 设置任务结果
                 }
-                catch { }
+                catch (Exception ex) { tcs.SetException(ex); }
             }, null);
 
             return tcs.Task;  // 返回任务
@@ -64,7 +67,7 @@ namespace CytaNo.Function
                     var result = await aFunc();  // 执行操作
                     tcs.SetResult(result);  // 设置任务结果
                 }
-                catch { }
+                catch (Exception ex) { tcs.SetException(ex); }
             }, null);
 
             return tcs.Task;  // 返回任务

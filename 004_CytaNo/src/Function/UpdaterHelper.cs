@@ -35,7 +35,7 @@ namespace CytaNo.Function
             // 在UI线程处理结果
             if (lCheckResult.ErrorCode != UpdateError.None.ToString())
             {
-                await ThreadHelper.RunOnUIThreadAsync(async () =>
+                await await ThreadHelper.RunOnUIThreadAsync(async () =>
                 {
                     await HandleUpdateError(lCheckResult.ErrorCode);
                 });
@@ -55,7 +55,7 @@ namespace CytaNo.Function
 
                     if (lUpdateResult.ErrorCode != UpdateError.None.ToString())
                     {
-                        await ThreadHelper.RunOnUIThreadAsync(async () =>
+                        await await ThreadHelper.RunOnUIThreadAsync(async () =>
                         {
                             await HandleUpdateError(lUpdateResult.ErrorCode);
                         });
@@ -69,7 +69,7 @@ namespace CytaNo.Function
             }
             else
             {
-                await ThreadHelper.RunOnUIThreadAsync(async () =>
+                await await ThreadHelper.RunOnUIThreadAsync(async () =>
                 {
                     await GlobalHelperBase.CurrentDialog.ShowMessage("UpdateLatest");
                 });

@@ -19,14 +19,14 @@ namespace CytaNo.Function
         public const uint WM_CLOSE = 0x0010;
         public const uint WM_DESTROY = 0x0002;
         public const uint WM_SHOWWINDOW = 0x0018;
-        public const uint WM_HIDEWINDOW = 0x001A;
+        public const uint WM_HIDEWINDOW = 0x0018; //WM_SHOWWINDOW, wParam = 0
         public const uint WM_ACTIVATE = 0x0006;
         public const uint WM_SIZE = 0x0005;
         public const uint WM_MOVE = 0x0003;
         public const uint WM_SETFOCUS = 0x0007;
         public const uint WM_KILLFOCUS = 0x0008;
         public const uint WM_ENABLE = 0x0000A;
-        public const uint WM_DISABLE = 0x0000B;
+        public const uint WM_DISABLE = 0x0000A; //WM_ENABLE, wParam = 0
         public const uint WM_SYSCOMMAND = 0x0112;
         public const uint WM_LBUTTONDOWN = 0x0201;
         public static readonly int MOUSEEVENTF_LEFTDOWN = 0x02;

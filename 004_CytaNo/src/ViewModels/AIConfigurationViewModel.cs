@@ -1187,11 +1187,16 @@ namespace CytaNo.ViewModels
                                 HintInstallOllama, null, string.Empty, false, "Install"));
                     }
                     GlobalHelperBase.CurrentWindow.OpenApplication(downloadFilePath);
+                    System.Diagnostics.Process[] lSetupProcesses = System.Diagnostics.Process.GetProcessesByName(Path.GetFileNameWithoutExtension(downloadFilePath));
                     do
                     {
                         await Task.Delay(1000);
                     }
-                    while (!LocalAI.CheckOllamaRunning());
+                    while (!LocalAI.CheckOllamaRunning() && lSetupProcesses.Any(p => !p.HasExited));
+                    if (!LocalAI.CheckOllamaInstalled())
+                    {
+                        return false;
+                    }
                     await Task.Delay(1000);
                 }
 

@@ -173,7 +173,8 @@ namespace CytaNo.Views
         public void ChangeWindowTitle(string aTitle)
         {
             TitleText = aTitle;
-            TitleLabel.Content = TitleText;
+            if (TitleLabel != null)
+                TitleLabel.Content = TitleText;
         }
 
         private async void HelpButton_Click(object sender, RoutedEventArgs e)
