@@ -206,7 +206,7 @@ namespace ZenveRo
 
         public void ActionChatStream(string aConversationJSON, string aCurrentMessage, IActionStreamHandler handler)
         {
-            BaseConnect.ActionChatStreamAsync(aConversationJSON, aCurrentMessage, handler);
+            new BaseConnect().ActionChatStream(aConversationJSON, aCurrentMessage, handler);
         }
 
         public string GetCustomUI(string RibbonID)

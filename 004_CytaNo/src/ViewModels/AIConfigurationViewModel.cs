@@ -1192,7 +1192,7 @@ namespace CytaNo.ViewModels
                     {
                         await Task.Delay(1000);
                     }
-                    while (!LocalAI.CheckOllamaRunning() && lSetupProcesses.Any(p => !p.HasExited));
+                    while (!LocalAI.CheckOllamaRunning() && (lSetupProcesses.Any(p => !p.HasExited) || LocalAI.CheckOllamaInstalled()));
                     if (!LocalAI.CheckOllamaInstalled())
                     {
                         return false;
