@@ -148,7 +148,7 @@ namespace AutoUpdate
             int aOfficeVersion,
             string aOfficeHwnd)
         {
-            return JsonConvert.SerializeObject(RunUpdateAsync(aUpdateApp, aLangID, aVersion, aUpdateUrl, aLocalFiles, aOfficeType, aOfficeVersion, aOfficeHwnd));
+            return JsonConvert.SerializeObject(RunUpdateApp(aUpdateApp, aLangID, aVersion, aUpdateUrl, aLocalFiles, aOfficeType, aOfficeVersion, aOfficeHwnd));
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace AutoUpdate
         /// }
         /// 需要更新返回 { updateNeeded: true }，否则 { updateNeeded: false }
         /// </returns>
-        public UpdateCheckResult RunUpdateAsync(
+        public UpdateCheckResult RunUpdateApp(
             string aUpdateApp,
             string aLangID,
             string aVersion,
@@ -294,8 +294,7 @@ namespace AutoUpdate
                 {
                     aUpdateUrl = aUpdateUrl + "/" + BaseConfigurationAction.UpdateName;
                     var content = await httpClient.GetStringAsync(aUpdateUrl);
-                    var api = JsonConvert.DeserializeObject<UpdateConfiguration>(content);
-                    return api;
+                    return JsonConvert.DeserializeObject<UpdateConfiguration>(content);
                 }
             }
             catch { }

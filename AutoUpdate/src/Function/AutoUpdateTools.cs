@@ -147,11 +147,8 @@ namespace AutoUpdate.Function
 
             using (var compressedFile = System.IO.Compression.ZipFile.Open(compressedFilePath, System.IO.Compression.ZipArchiveMode.Create))
             {
-                // 使用相对路径来确保结构
-                string relativePath = compressedFileName;
-
-                // 将文件添加到压缩包
-                compressedFile.CreateEntryFromFile(aSourceFilePath, relativePath);
+                // 使用相对路径来确保结构，将文件添加到压缩包
+                compressedFile.CreateEntryFromFile(aSourceFilePath, compressedFileName);
             }
 
             return compressedFilePath;
