@@ -210,9 +210,9 @@ namespace AutoUpdateInstaller.ViewModels
             if (!string.IsNullOrEmpty(DownloadFilePath))
             {
                 await ShowMessageAsync(HintDownloadSuccess);
-                ProcessStartInfo opss = new ProcessStartInfo();
-                opss.FileName = DownloadFilePath;
-                Process.Start(opss);
+                ProcessStartInfo startInfo = new ProcessStartInfo();
+                startInfo.FileName = DownloadFilePath;
+                Process.Start(startInfo);
             }
         }
 
@@ -242,9 +242,8 @@ namespace AutoUpdateInstaller.ViewModels
                             doCancel = true;
                             break;
                         }
-                        string hash = file.Hash;
                         string localFilePath = System.IO.Path.Combine(CurrentUpdaterArgs.LocalFiles, file.Name);
-                        if (!File.Exists(localFilePath) || FileHashGenerator.CalculateSHA256(localFilePath)!=hash)
+                        if (!File.Exists(localFilePath) || FileHashGenerator.CalculateSHA256(localFilePath)!=file.Hash)
                         {
                             string zipFileName = Path.ChangeExtension(file.Name, ".zip");
                             Uri fileUrl = new Uri(CurrentUpdateConfig.FilesUrl + "/" + zipFileName.Replace("\\", "/"));
