@@ -22,8 +22,8 @@ namespace CytaNo.Function
                 var mCurrentCulture = System.Globalization.CultureInfo.CurrentCulture; // 返回系统当前区域
 
                 // 【特性判断】
-                return (CurrentLangID == 2052 ||
-                        CurrentLangID == 1028) &&
+                return (CurrentLangID == (int)LanguageID.Simplified_Chinese ||
+                        CurrentLangID == (int)LanguageID.Traditional_Chinese) &&
                        mCurrentCulture.Name.StartsWith("zh-");
             }
         }
