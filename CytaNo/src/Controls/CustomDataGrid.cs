@@ -136,7 +136,7 @@ namespace CytaNo.Controls
                             if (!string.IsNullOrEmpty(columnInfo.AccentFontBindingPath))
                             {
                                 Style style = new Style(typeof(DataGridCell));
-                                style.BasedOn = (Style)GlobalHelperBase.CurrentTheme.GetGenericStyle(AppStyleBase.DataGridCellBaseStyle);
+                                style.BasedOn = GlobalHelperBase.CurrentTheme.GetGenericStyle(AppStyleBase.DataGridCellBaseStyle);
                                 Setter oSetter = new Setter(Control.ForegroundProperty, new Binding(columnInfo.AccentFontBindingPath));
                                 style.Setters.Add(oSetter);
                                 textColumn.CellStyle = style;

@@ -91,7 +91,7 @@ namespace CytaNo.Function
                     XmlNode xn = CurrentLangNode.SelectSingleNode("data[@name='" + aSource + "']/value");
                     if (xn != null)
                     {
-                        tgbLangTxt = ((XmlElement)xn).InnerText;
+                        tgbLangTxt = xn.InnerText;
                     }
                 }
 

@@ -96,7 +96,7 @@ namespace CytaNo.ViewModels
                     int NotSelectedNum = 0;
                     for (int i = 0; i < ItemList.Count; i++)
                     {
-                        SelectedModel S = (Object)ItemList[i] as SelectedModel;
+                        SelectedModel S = ItemList[i] as SelectedModel;
                         if (S != null)
                         {
                             if (S.Selected)
