@@ -26,10 +26,10 @@ namespace CytaNo.Function
         /// </summary>
         public static async Task<UpdateCheckResult> CheckUpdateAsync(string aUpdateApp, string aLangID, string aVersion, string aUpdateUrl, string aLocalFiles, int aOfficeType, int aOfficeVersion, string aOfficeHwnd)
         {
-            OutlookUpdater lWpsUpdater = new OutlookUpdater();
+            OutlookUpdater lUpdater = new OutlookUpdater();
 
             // 在后台线程执行网络操作
-            string lJsonStr = await Task.Run(() => lWpsUpdater.CheckUpdate(aVersion, aUpdateUrl));
+            string lJsonStr = await Task.Run(() => lUpdater.CheckUpdate(aVersion, aUpdateUrl));
             UpdateCheckResult lCheckResult = JsonConvert.DeserializeObject<UpdateCheckResult>(lJsonStr);
 
             // 在UI线程处理结果
@@ -49,7 +49,7 @@ namespace CytaNo.Function
                 if (updateComfirmed)
                 {
                     // 运行后台更新任务
-                    string lUpdateJsonStr = await Task.Run(() => lWpsUpdater.RunUpdate(aUpdateApp, aLangID, aVersion, aUpdateUrl, aLocalFiles, aOfficeType, aOfficeVersion, aOfficeHwnd));
+                    string lUpdateJsonStr = await Task.Run(() => lUpdater.RunUpdate(aUpdateApp, aLangID, aVersion, aUpdateUrl, aLocalFiles, aOfficeType, aOfficeVersion, aOfficeHwnd));
 
                     UpdateCheckResult lUpdateResult = JsonConvert.DeserializeObject<UpdateCheckResult>(lUpdateJsonStr);
 
