@@ -138,12 +138,12 @@ namespace CytaNo.Function
                 {
                     int length = aFind1.Replace("\"", "-").Replace("\\", "-").Length;
                     int startIndex = aSource.IndexOf(aFind1, aIndex) + length;
-                    int num3 = aSource.IndexOf(aFind2, startIndex);
+                    int endIndex = aSource.IndexOf(aFind2, startIndex);
                     if (aFind2 == "")
                     {
-                        num3 = aSource.Length;
+                        endIndex = aSource.Length;
                     }
-                    str = aSource.Substring(startIndex, num3 - startIndex);
+                    str = aSource.Substring(startIndex, endIndex - startIndex);
                 }
             }
             catch { }
@@ -162,8 +162,8 @@ namespace CytaNo.Function
             {
                 var document = new XmlDocument();
                 document.Load(inputFilePath);
-                var firstOrDefault = document.SelectNodes("//language");
-                foreach (XmlNode node in firstOrDefault)
+                var languageNodes = document.SelectNodes("//language");
+                foreach (XmlNode node in languageNodes)
                 {
                     var dataNodes = node.SelectNodes("data").Cast<XmlNode>().ToList();
                     foreach (XmlNode dataNode in dataNodes)
