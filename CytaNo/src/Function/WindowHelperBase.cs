@@ -276,7 +276,7 @@ namespace CytaNo.Function
             if (aFristinitialize) { return; }
             if (aConfigControlList == null) { return; }
 
-            int lTimeout = 0;
+            int lIndex = 0;
 
             foreach (Control lControl in aConfigControlList)
             {
@@ -320,10 +320,10 @@ namespace CytaNo.Function
                             #endregion
                         }
 
-                        lTimeout = GlobalHelperBase.CurrentRegistry.ReadValueFromRegistry(aRegConfigPath, lBaseTabControl.Name + GlobalHelperBase.CurrentRegistry.RegistryIndex, GlobalHelperBase.CurrentRegistry.DefaultIndex);
-                        if (lTimeout >= 0 && lTimeout < lBaseTabControl.Items.Count)
+                        lIndex = GlobalHelperBase.CurrentRegistry.ReadValueFromRegistry(aRegConfigPath, lBaseTabControl.Name + GlobalHelperBase.CurrentRegistry.RegistryIndex, GlobalHelperBase.CurrentRegistry.DefaultIndex);
+                        if (lIndex >= 0 && lIndex < lBaseTabControl.Items.Count)
                         {
-                            lBaseTabControl.SelectedIndex = lTimeout;
+                            lBaseTabControl.SelectedIndex = lIndex;
                         }
                     }
                     else if (lControl is NumericUpDown)
@@ -378,10 +378,10 @@ namespace CytaNo.Function
                         }
                         else
                         {
-                            lTimeout = GlobalHelperBase.CurrentRegistry.ReadValueFromRegistry(aRegConfigPath, lComboBox.Name + GlobalHelperBase.CurrentRegistry.RegistryIndex, GlobalHelperBase.CurrentRegistry.DefaultIndex);
-                            if (lTimeout >= 0 && lTimeout < lComboBox.Items.Count)
+                            lIndex = GlobalHelperBase.CurrentRegistry.ReadValueFromRegistry(aRegConfigPath, lComboBox.Name + GlobalHelperBase.CurrentRegistry.RegistryIndex, GlobalHelperBase.CurrentRegistry.DefaultIndex);
+                            if (lIndex >= 0 && lIndex < lComboBox.Items.Count)
                             {
-                                lComboBox.SelectedIndex = lTimeout;
+                                lComboBox.SelectedIndex = lIndex;
                             }
                         }
                     }
