@@ -759,10 +759,10 @@ namespace CytaNo.ViewModels
                 HashSet<string> aModelIDs = new HashSet<string>();
                 for (int i = 0; i < allModelLists.Count; i++)
                 {
-                    var ExtendedObservableCollection = allModelLists[i];
-                    for (int ii = 0; ii < ExtendedObservableCollection.Count; ii++)
+                    var modelList = allModelLists[i];
+                    for (int ii = 0; ii < modelList.Count; ii++)
                     {
-                        var aModel = ExtendedObservableCollection[ii];
+                        var aModel = modelList[ii];
                         aModel.OwnedBy += GetServiceAlias(aModel.OwnedBy) + GetServiceExtend(aModel.OwnedBy);
                         aModelIDs.Add(aModel.ModelID);
                     }
@@ -1217,13 +1217,13 @@ namespace CytaNo.ViewModels
                         {
                             string userProfilePath = GlobalHelperBase.CurrentString.GetSpecialFolderDir(Environment.SpecialFolder.UserProfile);
                             string targetModelsDir = userProfilePath + "\\.ollama\\models";
-                            string targetModelBlobs = GlobalHelperBase.OllamaPath + "\\blobs\\" + ollamaResult.EmbeddingModel;
-                            string targetModelBlobs2 = targetModelsDir + "\\blobs";
-                            CopyDirectory(targetModelBlobs, targetModelBlobs2);
+                            string sourceModelBlobs = GlobalHelperBase.OllamaPath + "\\blobs\\" + ollamaResult.EmbeddingModel;
+                            string targetModelBlobs = targetModelsDir + "\\blobs";
+                            CopyDirectory(sourceModelBlobs, targetModelBlobs);
 
-                            string targetModelLibrary = GlobalHelperBase.OllamaPath + "\\library\\" + ollamaResult.EmbeddingModel;
-                            string targetModelLibrary2 = targetModelsDir + "\\manifests\\registry.ollama.ai\\library\\" + ollamaResult.EmbeddingModel;
-                            CopyDirectory(targetModelLibrary, targetModelLibrary2);
+                            string sourceModelLibrary = GlobalHelperBase.OllamaPath + "\\library\\" + ollamaResult.EmbeddingModel;
+                            string targetModelLibrary = targetModelsDir + "\\manifests\\registry.ollama.ai\\library\\" + ollamaResult.EmbeddingModel;
+                            CopyDirectory(sourceModelLibrary, targetModelLibrary);
                         }
                         catch
                         {
