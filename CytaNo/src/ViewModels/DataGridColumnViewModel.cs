@@ -96,10 +96,10 @@ namespace CytaNo.ViewModels
                     int NotSelectedNum = 0;
                     for (int i = 0; i < ItemList.Count; i++)
                     {
-                        SelectedModel S = ItemList[i] as SelectedModel;
-                        if (S != null)
+                        SelectedModel selectedModel = ItemList[i] as SelectedModel;
+                        if (selectedModel != null)
                         {
-                            if (S.Selected)
+                            if (selectedModel.Selected)
                             {
                                 SelectedNum = SelectedNum + 1;
                             }
