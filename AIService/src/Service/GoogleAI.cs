@@ -97,8 +97,8 @@ namespace AIService.Service
                         var content = message["content"].ToString();
                         if (newRole == lastRole) //Remove consecutive roles
                         {
-                            JObject lastDeepLX = (JObject)((JArray)jsonContents.Last["parts"]).Last;
-                            lastDeepLX["text"] = lastDeepLX["text"].ToString() + "\r\n" + content;
+                            JObject lastPart = (JObject)((JArray)jsonContents.Last["parts"]).Last;
+                            lastPart["text"] = lastPart["text"].ToString() + "\r\n" + content;
                         }
                         else //System and user may be consecutive role so we combine them
                         {
