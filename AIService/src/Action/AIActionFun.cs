@@ -158,11 +158,11 @@ namespace AIService.Action
         public async IAsyncEnumerable<string> RunIPCAsync(Conversation aChat)
         {
             // create connect
-            IConnect aConnect = new Connect() as IConnect;
+            IConnect connect = new Connect() as IConnect;
             try
             {
                 string assistantMessages = this.CombineMessageList(aChat);            
-                aConnect.Startup(assistantMessages);
+                connect.Startup(assistantMessages);
                 string oldResult = string.Empty;
 
                 // loop wait subsystem response result
@@ -170,7 +170,7 @@ namespace AIService.Action
                 {
                     // GetOutAllStr returns everything produced so far, so only the part past
                     // oldResult is new: seeing "Hel" and then "Hello" yields "Hel" and then "lo".
-                    string result = aConnect.GetOutAllStr();
+                    string result = connect.GetOutAllStr();
                     if (!string.IsNullOrEmpty(result))
                     {
                         string newResult = result.Substring(oldResult.Length);
@@ -196,7 +196,7 @@ namespace AIService.Action
             {
                 // Also runs when a consumer breaks out of await foreach, because disposing the
                 // async enumerator executes this finally block.
-                aConnect.Shutdown();
+                connect.Shutdown();
             }
         }
 
@@ -443,12 +443,12 @@ namespace AIService.Action
                 string embeddingPrompt = (row.Combine) ? prompt + "\r\n" + completion : prompt;
 
                 // get prompt embedding
-                float[] aMessageEmbedding = await GetEmbedding(embeddingPrompt);
+                float[] promptEmbedding = await GetEmbedding(embeddingPrompt);
                 lock (LockAddRowObj)
                 {
-                    if (aMessageEmbedding != null && aMessageEmbedding.Length > 0)
+                    if (promptEmbedding != null && promptEmbedding.Length > 0)
                     {
-                        return new ActionEmbeddingResponse(VectorData.AddSingleRow(prompt, completion, aMessageEmbedding));
+                        return new ActionEmbeddingResponse(VectorData.AddSingleRow(prompt, completion, promptEmbedding));
                     }
                 }
             }
@@ -493,8 +493,8 @@ namespace AIService.Action
             // get prompt embedding
             try
             {
-                float[] aMessageEmbedding = await ServiceAIAPI.GetEmbedding(aPrompt);
-                var filterSearchResult = VectorData.Search(aMessageEmbedding, aTopN)
+                float[] promptEmbedding = await ServiceAIAPI.GetEmbedding(aPrompt);
+                var filterSearchResult = VectorData.Search(promptEmbedding, aTopN)
                     .Where(result => result.Similarity >= VectorData.SimilarityThreshold).ToList();
                 return filterSearchResult;
             }

@@ -130,8 +130,8 @@ public class AzureAI: BaseAI
     {
         // For aOutPath "out" and aFileName "a", the file is written to "out/a.mp3", using the
         // platform's path separator.
-        var aOutPut = Path.Combine(aOutPath, aFileName + ".mp3");
-        await TextToSpeech.SaveSpeechToFileAsync(aInput, aOutPut);
+        var outFilePath = Path.Combine(aOutPath, aFileName + ".mp3");
+        await TextToSpeech.SaveSpeechToFileAsync(aInput, outFilePath);
     }
 
     public override async Task PlaySpeechStream(string aInput)
