@@ -241,9 +241,9 @@ public abstract class EndpointBase
 
             // The model named in the body wins; the Openai-Model header is used only when the body
             // has none.
-            if (string.IsNullOrEmpty((string)res.Model))
+            if (string.IsNullOrEmpty(res.Model))
             {
-                res.Model = (Model)response.Headers.GetValues("Openai-Model").FirstOrDefault();
+                res.Model = response.Headers.GetValues("Openai-Model").FirstOrDefault();
             }
         }
         catch (Exception)
@@ -361,9 +361,9 @@ public abstract class EndpointBase
                 
                 // As in HttpRequest<T>, the header model is only a fallback for chunks that name
                 // no model.
-                if (string.IsNullOrEmpty((string)res.Model))
+                if (string.IsNullOrEmpty(res.Model))
                 {
-                    res.Model = (Model)responseModel;
+                    res.Model = responseModel;
                 }
 
                 yield return res;

@@ -92,7 +92,7 @@ namespace AIService.Action
                     else if (serviceName == AIServerType.GoogleAI.ToString())
                     {
                         ServiceAIAPI = new GoogleAI(apiKey, model);
-                        ServiceAIAPI.EmbeddingInit((string)Model.Google_TextEmbedding);
+                        ServiceAIAPI.EmbeddingInit(Model.Google_TextEmbedding);
                     }
                     else if (serviceName == AIServerType.DashScopeAI.ToString())
                     {
@@ -104,7 +104,7 @@ namespace AIService.Action
                         // in APIAuthentication.
                         var auth = new APIAuthentication(apiKey, secret);
                         ServiceAIAPI = new BaiduAI(auth, model);
-                        ServiceAIAPI.EmbeddingInit((string)Model.Baidu_TextEmbedding);
+                        ServiceAIAPI.EmbeddingInit(Model.Baidu_TextEmbedding);
                     }
                     else if (serviceName == AIServerType.ZhipuAI.ToString())
                     {
@@ -158,7 +158,7 @@ namespace AIService.Action
         public async IAsyncEnumerable<string> RunIPCAsync(Conversation aChat)
         {
             // create connect
-            IConnect connect = new Connect() as IConnect;
+            IConnect connect = new Connect();
             try
             {
                 string assistantMessages = this.CombineMessageList(aChat);            
@@ -254,7 +254,7 @@ namespace AIService.Action
                 Conversation chat = await GetConversation(aCurrentMessage, aHistoryMessageList);
                 // Models that CheckIsAINow accepts run through the local Connect process instead
                 // of an HTTP stream.
-                if (BaseAI.CheckIsAINow((string)chat.Model))
+                if (BaseAI.CheckIsAINow(chat.Model))
                 {
                     // run ai invoke stream response
                     await StreamResponseFromRunIPCAsync(
@@ -292,22 +292,22 @@ namespace AIService.Action
         public async Task<Conversation> GetConversation(string aCurrentMessage, List<ChatMessage> aHistoryMessageList)
         {
             Conversation chat = ServiceAIAPI.Chat.CreateConversation();
-            chat.Model = (Model)Configuration.ModelName;
+            chat.Model = Configuration.ModelName;
             chat.RequestParameters.Temperature = Configuration.Temperature;
 
             chat.RequestToken = 0;
             // Integer arithmetic: a 4096-token model gives 4096 * 2 / 3 = 2730. A result of 0
             // turns off the history and retrieval budget checks.
-            int tokenLimit = ServiceAIAPI.CountMaxToken((string)chat.Model) * 2 / 3;
+            int tokenLimit = ServiceAIAPI.CountMaxToken(chat.Model) * 2 / 3;
 
             // set role
             string role = Configuration.MessageRole;
-            chat.RequestToken += GetTokenCount(role, (string)chat.Model);
+            chat.RequestToken += GetTokenCount(role, chat.Model);
             chat.AppendSystemMessage(role);
 
             // set command
             string commandPrompt = Configuration.MessageCommand + "\r\n" + aCurrentMessage;
-            chat.RequestToken += GetTokenCount(commandPrompt, (string)chat.Model);
+            chat.RequestToken += GetTokenCount(commandPrompt, chat.Model);
             chat.AppendUserInput(commandPrompt);
 
             // For LocalAI only, the request fails early when role and command alone exceed the
@@ -333,10 +333,10 @@ namespace AIService.Action
                     // Stops at the first message that would overflow the budget, or once
                     // HistoryMessageCount messages have been added. With a count of 0, no history
                     // is added.
-                    if ((tokenLimit != 0 && chat.RequestToken + GetTokenCount(chatMessage.Content, (string)chat.Model) > tokenLimit) ||
+                    if ((tokenLimit != 0 && chat.RequestToken + GetTokenCount(chatMessage.Content, chat.Model) > tokenLimit) ||
                         historyInsertCount >= Configuration.HistoryMessageCount)
                         break;
-                    chat.RequestToken += GetTokenCount(chatMessage.Content, (string)chat.Model);
+                    chat.RequestToken += GetTokenCount(chatMessage.Content, chat.Model);
                     // Each message goes in right after the system message, which reverses the
                     // list's order: items [a, b] become system, b, a, current input.
                     chat.InsertMessage(1, chatMessage);
@@ -381,11 +381,11 @@ namespace AIService.Action
                             string prompt = string.Format(resultPrompt, result.Prompt, result.Completion);
 
                             // add token check
-                            if (tokenLimit != 0 && chat.RequestToken + GetTokenCount(prompt, (string)chat.Model) > tokenLimit)
+                            if (tokenLimit != 0 && chat.RequestToken + GetTokenCount(prompt, chat.Model) > tokenLimit)
                                 break;
 
                             // insert to prompt
-                            chat.RequestToken += GetTokenCount(prompt, (string)chat.Model);
+                            chat.RequestToken += GetTokenCount(prompt, chat.Model);
                             // Also inserted at index 1, so all retrieved pairs sit before the
                             // history: the first search result ends up next to the history and the
                             // last one right after the system message.

@@ -41,7 +41,7 @@ namespace AIService.Chat
         /// Stores nothing of its own: it reads and writes the model name held in RequestParameters,
         /// so a change here applies to every later request.
         /// </summary>
-        public Model Model { get { return (Model)RequestParameters.Model; } set { RequestParameters.Model = (string)value; } }
+        public Model Model { get { return RequestParameters.Model; } set { RequestParameters.Model = value; } }
 
         /// <summary>
         /// The most recent result returned by the API.
@@ -103,7 +103,7 @@ namespace AIService.Chat
             this.RequestParameters = new ChatRequest(aDefaultChatRequestArgs);
 
             if (aModel != null)
-                this.RequestParameters.Model = (string)aModel;
+                this.RequestParameters.Model = aModel;
 
             // The cast needs the runtime Messages object to be a List<ChatMessage>; any other
             // IList implementation makes the constructor throw InvalidCastException.

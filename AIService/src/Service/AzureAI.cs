@@ -76,12 +76,12 @@ public class AzureAI: BaseAI
     {
         // The token count is ignored, so every chat request uses the constructor's deployment
         // model.
-        return (Model)ChatModel;
+        return ChatModel;
     }
 
     public override Model GetServiceEmbeddingModel()
     {
-        return (Model)EmbeddingModel;
+        return EmbeddingModel;
     }
 
     public override void ConfigureHttpClientAuthentication(HttpClient aClient, object aPostData, bool aStreaming = false)

@@ -143,7 +143,7 @@ namespace AIService.Service
         }
 
         public static Model GetEmbeddingModel => Model.Nomic_TextEmbedding;
-        public static Model GetEmbeddingModelName => (Model)GetEmbeddingModel.ModelID;
+        public static Model GetEmbeddingModelName => GetEmbeddingModel.ModelID;
 
         public static bool RunOllama()
         {
