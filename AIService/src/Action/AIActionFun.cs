@@ -59,8 +59,7 @@ namespace AIService.Action
         {
             try
             {
-                string aConversationPreset = aConversationJSON.ToString();
-                Configuration = JsonConvert.DeserializeObject<AIActionConfiguration>(aConversationPreset);
+                Configuration = JsonConvert.DeserializeObject<AIActionConfiguration>(aConversationJSON.ToString());
 
                 string serviceName = Configuration.ServiceName;
                 string apiKey = Configuration.APIKey;

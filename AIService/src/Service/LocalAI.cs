@@ -350,8 +350,7 @@ namespace AIService.Service
                 //Clean
                 process.WaitForExit();
 
-                CommandResult CommandResult = new CommandResult() { Output = output, Error = error };
-                return CommandResult;
+                return new CommandResult() { Output = output, Error = error };
             }
         }
 

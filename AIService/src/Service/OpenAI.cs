@@ -70,51 +70,51 @@ public class OpenAI : BaseAI
   }
 
   public override async Task<float[]> GetEmbedding(string aPrompt)
-  { var client = Embeddings;
+  {
     // The prompt is sent as a one-element array.
-    return await client.GetEmbeddingsAsync(AIService.Models.Model.ChatGPT_TextEmbedding, new String[]{ aPrompt });
+    return await Embeddings.GetEmbeddingsAsync(AIService.Models.Model.ChatGPT_TextEmbedding, new String[]{ aPrompt });
   }
   
   public override async Task<String> GetImageBase64(string aPrompt)
-  { var client = ImageGenerations;
+  {
     // Asks DALL-E 3 for a 1024 image in high-definition quality, returned as base64 data rather
     // than a URL.
     ImageGenerationRequest request = new ImageGenerationRequest(aPrompt, AIService.Models.Model.DALLE3, ImageSize._1024, ImageQuality.HighDefinition, ImageResponseFormat.B64_json);
 
-    var resultImageUrls = await client.CreateImageAsync(request);
+    var resultImageUrls = await ImageGenerations.CreateImageAsync(request);
     // Only the first returned image is used; First throws if the response holds no images.
     return resultImageUrls.Data.First().Base64Data;
   }
 
   public override async Task GenerateSpeechFile(string aInput, string aOutPath, string aFileName)
-  { var client = TextToSpeech;
+  {
     // ".mp3" is appended to the name, so aOutPath "out" and aFileName "reply" give out/reply.mp3,
     // matching the "mp3" format requested below.
     String outFilePath = Path.Combine(aOutPath, aFileName + ".mp3");
-    await client.SaveSpeechToFileAsync(aInput, outFilePath, "onyx", 1, "mp3", AIService.Models.Model.TTS_HD);
+    await TextToSpeech.SaveSpeechToFileAsync(aInput, outFilePath, "onyx", 1, "mp3", AIService.Models.Model.TTS_HD);
   }
   
   public override async Task PlaySpeechStream(string aInput)
-  { var client = TextToSpeech;
+  {
     // The stream stays open until playback finishes and is disposed afterwards.
-    using (var stream = await client.GetSpeechAsStreamAsync(aInput, "onyx", 1, "mp3", AIService.Models.Model.TTS_HD))
+    using (var stream = await TextToSpeech.GetSpeechAsStreamAsync(aInput, "onyx", 1, "mp3", AIService.Models.Model.TTS_HD))
     {  await PlayAudioStreamAsync(stream);
     }
   }
 
   public override async Task<String> TranscribeAudioFile(String aFilePath, String aResponseFormat, String aLanguage = null, String aPrompt = null)
-  { var client = Transcriptions;
+  {
     // The file is opened read-only and held until the upload returns; its bare file name is sent
     // along with the content.
     using (var fileStream = File.OpenRead(aFilePath))
-    { return await client.GetAsFormatAsync(fileStream, Path.GetFileName(aFilePath), aResponseFormat, aLanguage, aPrompt);
+    { return await Transcriptions.GetAsFormatAsync(fileStream, Path.GetFileName(aFilePath), aResponseFormat, aLanguage, aPrompt);
     }
   }
 
   public override async Task<String> TranslationsAudioFile(String aFilePath, String aResponseFormat, String aPrompt = null)
-  { var client = Translations;
+  {
     using (var fileStream = File.OpenRead(aFilePath))
-    { return await client.GetAsFormatAsync(fileStream, Path.GetFileName(aFilePath), aResponseFormat, "en", aPrompt);
+    { return await Translations.GetAsFormatAsync(fileStream, Path.GetFileName(aFilePath), aResponseFormat, "en", aPrompt);
     }
   }
 

@@ -36,8 +36,8 @@ public class ZhipuAI : BaseAI
   }
 
   public override async Task<float[]> GetEmbedding(string aPrompt)
-  { var client = Embeddings;
-    return await client.GetEmbeddingsAsync(AIService.Models.Model.Zhipu_TextEmbedding, new[] { aPrompt } );
+  {
+    return await Embeddings.GetEmbeddingsAsync(AIService.Models.Model.Zhipu_TextEmbedding, new[] { aPrompt } );
   }
 
   /// <summary>
