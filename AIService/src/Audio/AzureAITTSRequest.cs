@@ -33,11 +33,11 @@ namespace AIService.Audio
 
         public string ToSSML()
         {
-            XNamespace aw = "http://www.w3.org/2001/10/synthesis";
-            XNamespace emo = "http://www.w3.org/2001/mstts";
-            XNamespace ns = "http://www.w3.org/2009/10/emotionml";
-            XElement speak = new XElement(aw + "speak", new XAttribute(XNamespace.Xmlns + "mstts", emo), new XAttribute(XNamespace.Xmlns + "emo", ns), new XAttribute("version", "1.0"), new XAttribute(XNamespace.Xml + "lang", Language));
-            XElement voiceElement = new XElement(aw + "voice", new XAttribute("name", Name));
+            XNamespace synthesisNs = "http://www.w3.org/2001/10/synthesis";
+            XNamespace msttsNs = "http://www.w3.org/2001/mstts";
+            XNamespace emotionNs = "http://www.w3.org/2009/10/emotionml";
+            XElement speak = new XElement(synthesisNs + "speak", new XAttribute(XNamespace.Xmlns + "mstts", msttsNs), new XAttribute(XNamespace.Xmlns + "emo", emotionNs), new XAttribute("version", "1.0"), new XAttribute(XNamespace.Xml + "lang", Language));
+            XElement voiceElement = new XElement(synthesisNs + "voice", new XAttribute("name", Name));
             // XText escapes characters such as < and &, so the text stays plain content.
             voiceElement.Add(new XText(Text));
             speak.Add(voiceElement);

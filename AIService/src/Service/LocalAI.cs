@@ -297,10 +297,10 @@ namespace AIService.Service
                     {
                         if (!string.IsNullOrWhiteSpace(resultLine))
                         {
-                            string[] lines = resultLine.Split('\t').Where(s => !string.IsNullOrWhiteSpace(s)).ToArray();
-                            if (lines.Length == 4)
+                            string[] columns = resultLine.Split('\t').Where(s => !string.IsNullOrWhiteSpace(s)).ToArray();
+                            if (columns.Length == 4)
                             {
-                                string modelName = lines[0];
+                                string modelName = columns[0];
                                 if (!modelName.StartsWith("NAME"))
                                 {
                                     if (!aSkipEmbed || (!modelName.Contains("embed") && !modelName.Contains("all-minilm"))) //Skip check embed

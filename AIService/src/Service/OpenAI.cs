@@ -81,9 +81,9 @@ public class OpenAI : BaseAI
     // than a URL.
     ImageGenerationRequest request = new ImageGenerationRequest(aPrompt, AIService.Models.Model.DALLE3, ImageSize._1024, ImageQuality.HighDefinition, ImageResponseFormat.B64_json);
 
-    var resultImageUrls = await ImageGenerations.CreateImageAsync(request);
+    var imageResult = await ImageGenerations.CreateImageAsync(request);
     // Only the first returned image is used; First throws if the response holds no images.
-    return resultImageUrls.Data.First().Base64Data;
+    return imageResult.Data.First().Base64Data;
   }
 
   public override async Task GenerateSpeechFile(string aInput, string aOutPath, string aFileName)
