@@ -24,7 +24,7 @@ public class AzureAI: BaseAI
     
     public string Language { get; set; }
 
-    public string Name { get; set; }
+    public string VoiceName { get; set; }
 
     private string ChatModel { get; set; }
 
@@ -53,13 +53,13 @@ public class AzureAI: BaseAI
         Embeddings.EmbeddingUrlFormat = ResourceName + "/openai/deployments/" + aModelEmbedding + "/{0}?api-version=" + APIVersion;
     }
 
-    public void SpeechInit(string aSpeechRegion, string aSpeechKey, string aLanguage, string aName)
+    public void SpeechInit(string aSpeechRegion, string aSpeechKey, string aLanguage, string aVoiceName)
     {
         SpeechKey = aSpeechKey;
         Language = aLanguage;
-        // Language and Name feed the SSML voice built in ConvertPostData. The speech URL is built
+        // Language and VoiceName feed the SSML voice built in ConvertPostData. The speech URL is built
         // from the region alone, with {0} left for the endpoint path.
-        Name = aName;
+        VoiceName = aVoiceName;
         // https://{region}.tts.speech.microsoft.com/{path}
         TextToSpeech.SpeechUrlFormat = "https://" + aSpeechRegion + ".tts.speech.microsoft.com/" + "{0}/v1";
     }
@@ -109,7 +109,7 @@ public class AzureAI: BaseAI
 
             if (ttsRequest != null)
             {
-                AzureAITTSRequest azureTTSRequest = new AzureAITTSRequest(ttsRequest.Input, Language, Name);
+                AzureAITTSRequest azureTTSRequest = new AzureAITTSRequest(ttsRequest.Input, Language, VoiceName);
                 aJsonContent = azureTTSRequest.ToSSML();
                 aContentType = EndpointBase.HttpContentType.SsmlXml;
             }
