@@ -23,10 +23,9 @@ namespace ZenveRo.Models
 		{ 
 			get
 			{
-				string tmp = new string('-', 50);
 				// With no completion only the prompt shows; otherwise the prompt, a line of 50
 				// dashes and the completion are separated by blank lines.
-				string content = string.IsNullOrEmpty(Completion) ? Prompt : Prompt + "\r\n\r\n" + tmp + "\r\n\r\n" + Completion;
+				string content = string.IsNullOrEmpty(Completion) ? Prompt : Prompt + "\r\n\r\n" + new string('-', 50) + "\r\n\r\n" + Completion;
 				content = (Deleted ? "[" + Function.GlobalHelper.CurrentLang.GetXMLText("HintConversationDeleted") + "] " : "") + content;
 				return content;
 			}

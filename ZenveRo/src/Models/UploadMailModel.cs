@@ -41,8 +41,7 @@ namespace ZenveRo.Models
 				}
 				if (IsMailItemType)
 				{
-					MailItem tmp = MailItemObject;
-					return tmp?.Subject;
+					return MailItemObject?.Subject;
 				}
 				return string.Empty;
 			}
@@ -54,8 +53,7 @@ namespace ZenveRo.Models
 			{
 				if (IsMailItemType)
 				{
-					MailItem tmp = MailItemObject;
-					return tmp?.To;
+					return MailItemObject?.To;
 				}
 				return string.Empty;
 			}
@@ -67,8 +65,7 @@ namespace ZenveRo.Models
 			{
 				if (IsMailItemType)
 				{
-					MailItem tmp = MailItemObject;
-					return tmp?.Body;
+					return MailItemObject?.Body;
 				}
 				return string.Empty;
 			}
