@@ -353,7 +353,7 @@ namespace ZenveRo.ViewModels
         {
             StopChat = new System.Threading.CancellationTokenSource();
             var stopToken = StopChat.Token;
-            AIService.StatusType status = 0;
+            AIService.StatusType status = AIService.StatusType.Unknown;
             string message = string.Empty;
             try
             {
