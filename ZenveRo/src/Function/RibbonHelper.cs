@@ -523,7 +523,7 @@ namespace ZenveRo.Function
             }
             public static System.Drawing.Image PictureDispToImage(stdole.IPictureDisp pictureDisp)
             {
-                return (System.Drawing.Image)AxHost.GetPictureFromIPicture(pictureDisp);
+                return AxHost.GetPictureFromIPicture(pictureDisp);
             }
         }
         /// <summary>
