@@ -31,7 +31,7 @@ namespace ZenveRo.Controls {
                 this.Loaded += AIChatAction_Loaded;
                 DataContextViewModel.ActivateAnimation += ViewModel_ActivateAnimation;
                 DataContextViewModel.MessageBorderBrush += ViewModel_MessageBorderBrush;
-                DataContextViewModel.FocusHistoryMessageList += ViewMode_FocusHistoryMessageList;
+                DataContextViewModel.FocusHistoryMessageList += ViewModel_FocusHistoryMessageList;
                 DataContextViewModel.GetSpaceCount = this.CalculateSpaceNeeded;
             }
             catch {
@@ -315,7 +315,7 @@ namespace ZenveRo.Controls {
             return border;
         }
 
-        void ViewMode_FocusHistoryMessageList(object sender, EventArgs e) {
+        void ViewModel_FocusHistoryMessageList(object sender, EventArgs e) {
             HistoryMessageList.Focus();
         }
 
