@@ -365,7 +365,7 @@ namespace ZenveRo.Controls
             return new System.Windows.Point(0, 0);
         }
 
-        private void MetroTab_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void MetroTab_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (!DataContextViewModel.IsExpanded)
             {
