@@ -308,10 +308,10 @@ namespace ZenveRo.ViewModels
                 HistoryMessage lastMessage = HistoryMessageList[HistoryMessageList.Count - 1];
                 List<ChatMessage> historyMessages = HistoryMessageList
                     .Select(message => message.ToChatMessage()).Reverse().ToList();
-                string message2 = historyMessages[1].Content;
+                string lastQuestion = historyMessages[1].Content;
                 historyMessages.RemoveAt(0);
                 historyMessages.RemoveAt(0);
-                await ChatWithPython(message2, historyMessages, lastMessage);
+                await ChatWithPython(lastQuestion, historyMessages, lastMessage);
             }
             catch
             {
